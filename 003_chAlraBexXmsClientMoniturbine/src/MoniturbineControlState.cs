@@ -115,6 +115,14 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         public SceneObjectState[] stator2dStates;
         public SceneObjectState[] rotor2dStates;
 
+        /// <summary>
+        /// The shaft state is created once here; Load fills it in place.
+        /// </summary>
+        public MoniturbineControlState()
+        {
+            shaftState = new SceneObjectState();
+        }
+
         // Add this method that converts a MoniturbineControlState to XML
         public void Save(XmlDocument xmlDoc, XmlNode root)
         {

@@ -52,6 +52,18 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			}
 		}
 
+		public virtual bool Selected
+		{
+			get
+			{
+				bool result = false;
+				return result;
+			}
+			set
+			{
+			}
+		}
+
 		public virtual unsafe Single Diameter
 		{
 			get

@@ -65,6 +65,20 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
                 m_tag = value;
             }
         }
+
+        // Selection is kept by the engine model.
+        virtual public bool Selected
+        {
+            get
+            {
+                bool selected = Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.StageType, m_stageIndex, 0);
+                return selected;
+            }
+            set
+            {
+                Akl.engine_set_selected(m_engineModelManager, MoniturbineControl.EntityType.StageType, m_stageIndex, 0, value);
+            }
+        }
         #endregion
         
         #region Properties

@@ -306,6 +306,20 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             set => m_tag = value;
         }
 
+        public virtual bool Selected
+        {
+            [return: MarshalAs(UnmanagedType.@U1)]
+            get
+            {
+                bool result = false;
+                return result;
+            }
+            [param: MarshalAs(UnmanagedType.@U1)]
+            set
+            {
+            }
+        }
+
         /// <summary>
         /// Both indexes are checked against the current native counts before anything is written.
         /// The per-bearing accelerometer count must therefore already be sized to cover
@@ -582,6 +596,20 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             set => m_tag = value;
         }
 
+        public virtual bool Selected
+        {
+            [return: MarshalAs(UnmanagedType.@U1)]
+            get
+            {
+                bool result = false;
+                return result;
+            }
+            [param: MarshalAs(UnmanagedType.@U1)]
+            set
+            {
+            }
+        }
+
         public unsafe MoniturbineBearing(EngineModelManager* engineModelManager, int bearingIndex, long id)
         {
             m_engineModelManager = engineModelManager;
@@ -802,7 +830,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             m_bladeIndex = probeIndex;
             // The stage count comes from a native call, and the blade count for each stage is kept
             // in the table at offset 728.
-            if (stageIndex < 0 || stageIndex >= Module1.eah(engineModelManager))
+            if (stageIndex < 0 || stageIndex >= NativeFacade.stageArray_get_size(engineModelManager))
             {
                 throw new InvalidTurbineParameterException("Incorrect stage number.");
             }
@@ -842,6 +870,21 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
                 return result;
             }
             set => m_tag = value;
+        }
+
+        /// <summary>
+        /// Selection is kept by the engine model.
+        /// </summary>
+        public virtual unsafe bool Selected
+        {
+            [return: MarshalAs(UnmanagedType.@U1)]
+            get
+            {
+                bool result = Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex);
+                return result;
+            }
+            [param: MarshalAs(UnmanagedType.@U1)]
+            set => Akl.engine_set_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex, value);
         }
 
         public unsafe float Clearance
@@ -1151,7 +1194,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             m_list = new List<MoniturbineBlade>();
             // The stage index is checked against the native stage count when the collection is
             // created.
-            if (stageIndex < 0 || stageIndex >= Module1.eah(engineModelManager))
+            if (stageIndex < 0 || stageIndex >= NativeFacade.stageArray_get_size(engineModelManager))
             {
                 throw new InvalidTurbineParameterException("Incorrect stage number.");
             }
@@ -1198,7 +1241,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             m_engineModelManager = engineModelManager;
             m_stageIndex = stageIndex;
-            if (stageIndex < 0 || stageIndex >= Module1.eah(engineModelManager))
+            if (stageIndex < 0 || stageIndex >= NativeFacade.stageArray_get_size(engineModelManager))
             {
                 throw new InvalidTurbineParameterException("Incorrect stage number.");
             }
