@@ -76,182 +76,182 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint _wWinMainCRTStartup ();
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="isxdigit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int isxdigit (int character);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcscpy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcscpy (char* destination, char* source);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="DeleteCriticalSection", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void DeleteCriticalSection (_RTL_CRITICAL_SECTION* section);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="towupper", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern ushort towupper (ushort character);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcscmp", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcscmp (char* first, char* second);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="islower", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int islower (int character);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcsncmp", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcsncmp (char* first, char* second, uint count);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SysFreeString", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void SysFreeString (char* value);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("MSVCR100.dll", EntryPoint="_CxxThrowException", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void _CxxThrowException (void* exceptionObject, _s__ThrowInfo* throwInfo);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="iswspace", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int iswspace (ushort character);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="toupper", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int toupper (int character);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??3@YAXPAX@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void delete (void* block);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="MultiByteToWideChar", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MultiByteToWideChar (uint codePage, uint flags, sbyte* source, int sourceLength, char* target, int targetLength);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??_V@YAXPAX@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void DeleteBuffer (void* block);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="memset", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memset (void* destination, int value, uint count);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="strncpy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* strncpy (sbyte* destination, sbyte* source, uint count);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcslen", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint wcslen (char* value);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="WideCharToMultiByte", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WideCharToMultiByte (uint codePage, uint flags, char* source, int sourceLength, sbyte* target, int targetLength, sbyte* defaultChar, int* usedDefaultChar);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="strcpy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe sbyte* strcpy (sbyte* destination, sbyte* source);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcsncpy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcsncpy (char* destination, char* source, uint count);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="iswlower", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int iswlower (ushort character);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ole32.dll", EntryPoint="StringFromGUID2", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int StringFromGUID2 (_GUID* guid, char* buffer, int bufferLength);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="strlen", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint strlen (sbyte* value);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="InterlockedDecrement", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InterlockedDecrement (int* addend);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="InterlockedIncrement", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InterlockedIncrement (int* addend);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="iswupper", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int iswupper (ushort character);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcscat", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcscat (char* destination, char* source);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="towlower", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern ushort towlower (ushort character);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_wcsnicmp", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcsnicmp (char* first, char* second, uint count);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_wcsicmp", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcsicmp (char* first, char* second);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ole32.dll", EntryPoint="CoTaskMemAlloc", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* CoTaskMemAlloc (uint size);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ole32.dll", EntryPoint="CoTaskMemFree", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void CoTaskMemFree (void* block);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="GetSystemTimeAsFileTime", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void GetSystemTimeAsFileTime (_FILETIME* fileTime);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??_U@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* NewBuffer (uint size);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="??2@YAPAXI@Z", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* @new (uint size);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="VariantClear", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int VariantClear (tagVARIANT* variant);
@@ -260,27 +260,27 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DeviceItemCreate (CDeviceItem* item, char* itemId, uint accessRights, tagVARIANT* value, int active, uint blobSize, byte* blob, char* accessPath, tagOPCEUTYPE euType, tagVARIANT* euInfo);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="lstrlenW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int lstrlenW (char* value);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="LocalFree", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* LocalFree (void* block);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_mbstrlen", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint _mbstrlen (sbyte* value);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__CxxQueryExceptionSize", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern int __CxxQueryExceptionSize ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__CxxDetectRethrow", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxDetectRethrow (void* exceptionPointers);
@@ -313,7 +313,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockEndWriting (CRWLock* rwLock);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SafeArrayPutElement", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int SafeArrayPutElement (tagSAFEARRAY* array, int* indices, void* value);
@@ -322,7 +322,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _com_issue_error (int hr);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__CxxUnregisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void __CxxUnregisterExceptionObject (void* exceptionObject, int rethrow);
@@ -339,52 +339,52 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WideStringSetString (CWideString* str, char* value);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="RaiseException", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RaiseException (uint exceptionCode, uint exceptionFlags, uint argumentCount, uint* arguments);
 
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__CxxExceptionFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxExceptionFilter (void* exceptionPointers, void* type, int adjectives, void* buildObject);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_recalloc", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* _recalloc (void* block, uint count, uint size);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="VariantInit", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void VariantInit (tagVARIANT* variant);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SafeArrayCreate", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe tagSAFEARRAY* SafeArrayCreate (ushort varType, uint dimensions, tagSAFEARRAYBOUND* bounds);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__CxxRegisterExceptionObject", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxRegisterExceptionObject (void* exceptionPointers, void* storage);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="malloc", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* malloc (uint size);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ole32.dll", EntryPoint="CLSIDFromString", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int CLSIDFromString (char* value, _GUID* clsid);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="free", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void free (void* block);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="memmove", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memmove (void* destination, void* source, uint count);
@@ -405,7 +405,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ServerHandlerGetProperty (CServerClassHandler* handler, uint propertyId, CItemProperty** property);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="mbstowcs", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint mbstowcs (char* destination, sbyte* source, uint count);
@@ -414,27 +414,27 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint DeviceItemAttachCount (CDeviceItem* item);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SysAllocString", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* SysAllocString (char* value);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcscpy_s", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcscpy_s (char* destination, uint size, char* source);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcscat_s", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int wcscat_s (char* destination, uint size, char* source);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcstok_s", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* wcstok_s (char* value, char* delimiters, char** context);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="EnterCriticalSection", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void EnterCriticalSection (_RTL_CRITICAL_SECTION* section);
@@ -443,27 +443,27 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* WideStringGet (CWideString* str);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="GetLastError", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern uint GetLastError ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="wcsrchr", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* FindLastChar (char* value, [MarshalAs(UnmanagedType.U2)] char character);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="LeaveCriticalSection", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void LeaveCriticalSection (_RTL_CRITICAL_SECTION* section);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SysAllocStringLen", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* SysAllocStringLen (char* value, uint length);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="InitializeCriticalSectionAndSpinCount", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InitializeCriticalSectionAndSpinCount (_RTL_CRITICAL_SECTION* section, uint spinCount);
@@ -472,12 +472,12 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MatchPattern (char* value, char* pattern, int caseSensitive);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("OLEAUT32.dll", EntryPoint="SysStringLen", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint SysStringLen (char* value);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="memcpy", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memcpy (void* destination, void* source, uint count);
@@ -498,22 +498,22 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DeviceItemDetach (CDeviceItem* item);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ADVAPI32.dll", EntryPoint="RegSetValueExW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RegSetValueExW (HKEY__* key, char* valueName, uint reserved, uint type, byte* data, uint dataSize);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="exit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void exit (int exitCode);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ADVAPI32.dll", EntryPoint="RegCloseKey", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RegCloseKey (HKEY__* key);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ADVAPI32.dll", EntryPoint="RegOpenKeyExW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RegOpenKeyExW (HKEY__* key, char* subKey, uint options, uint access, HKEY__** result);
@@ -522,67 +522,67 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern void OCSTraceInit ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="FormatMessageW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint FormatMessageW (uint flags, void* source, uint messageId, uint languageId, char* buffer, uint size, sbyte** arguments);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ADVAPI32.dll", EntryPoint="RegQueryValueExW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RegQueryValueExW (HKEY__* key, char* valueName, uint* reserved, uint* type, byte* data, uint* dataSize);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="GetModuleHandleW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe HINSTANCE__* GetModuleHandleW (char* moduleName);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("USER32.dll", EntryPoint="MessageBoxW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MessageBoxW (HWND__* window, char* text, char* caption, uint type);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="FreeLibrary", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int FreeLibrary (HINSTANCE__* module);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="GetCommandLineW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* GetCommandLineW ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="CloseHandle", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int CloseHandle (void* handle);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="CreateEventW", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* CreateEventW (_SECURITY_ATTRIBUTES* attributes, int manualReset, int initialState, char* name);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="TerminateThread", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int TerminateThread (void* thread, uint exitCode);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_endthreadex", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _endthreadex (uint exitCode);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("ole32.dll", EntryPoint="CoFileTimeNow", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int CoFileTimeNow (_FILETIME* fileTime);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="SetEvent", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int SetEvent (void* handle);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="WaitForSingleObject", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint WaitForSingleObject (void* handle, uint milliseconds);
@@ -599,7 +599,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* _getFiberPtrId ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_amsg_exit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _amsg_exit (int errorNumber);
@@ -608,22 +608,22 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern void __security_init_cookie ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
+        [DllImport("KERNEL32.dll", EntryPoint="Sleep", SetLastError=true, CallingConvention=CallingConvention.StdCall)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void Sleep (uint milliseconds);
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="_cexit", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void _cexit ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="?terminate@@YAXXZ", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void terminate ();
         
-        [DllImport("", EntryPoint="", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
+        [DllImport("MSVCR100.dll", EntryPoint="__FrameUnwindFilter", SetLastError=true, CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __FrameUnwindFilter (_EXCEPTION_POINTERS* exceptionPointers);
