@@ -9,15 +9,21 @@ using ch.AlraBex.Xms.Client.Moniturbine;
 
 internal struct akl_document
 {
-    public int object_count;
 }
 
 internal unsafe struct akl_render_view
 {
+    public IntPtr window;
     public akl_document* document;
     public uint width;
     public uint height;
     public bool object_shadows;
+    public bool light_on;
+    public bool ambient_on;
+    public bool headlight_on;
+    public int mouse_mode;
+    public akl_label_move_tool* tool;
+    public float zoom;
 }
 
 internal unsafe struct akl_label_move_tool
@@ -50,7 +56,47 @@ internal static unsafe class Akl
 
     public static void akl_free_document(akl_document* document) => Marshal.FreeHGlobal((IntPtr)document);
 
+    public static akl_render_view* rcCreateView(IntPtr window, akl_document* document)
+    {
+        akl_render_view* view = Allocate<akl_render_view>();
+        view->window = window;
+        view->document = document;
+        return view;
+    }
+
+    public static void rcFreeView(akl_render_view* view) => Marshal.FreeHGlobal((IntPtr)view);
+
+    public static akl_label_move_tool* akl_create_label_move_tool(akl_render_view* view)
+    {
+        akl_label_move_tool* tool = Allocate<akl_label_move_tool>();
+        tool->view = view;
+        return tool;
+    }
+
+    public static void akl_free_label_move_tool(akl_label_move_tool* tool) => Marshal.FreeHGlobal((IntPtr)tool);
+
     public static bool rcDrawGL(akl_render_view* view) => false;
+
+    /// <summary>The mouse mode the view's own tool follows, and the tool that takes the mouse instead (or null).</summary>
+    public static void rcSetMouseMode(akl_render_view* view, int mode) => view->mouse_mode = mode;
+    public static void akl_set_tool(akl_render_view* view, akl_label_move_tool* tool) => view->tool = tool;
+
+    /// <summary>Mouse drags go to the view's tool, which moves the camera or a label: nothing to move here.</summary>
+    public static void rcMouseDown(akl_render_view* view, int x, int y) { }
+    public static void rcMouseMove(akl_render_view* view, int x, int y) { }
+    public static void rcMouseUp(akl_render_view* view, int x, int y) { }
+
+    public static void rcZoom(akl_render_view* view, float amount) => view->zoom += amount;
+
+    /// <summary>
+    /// What is under a point of the view, as a MoniturbineItemMouseEventArgs.HitGuiType; for a 3D
+    /// object also its type, stage and index. Nothing is drawn, so nothing is ever hit.
+    /// </summary>
+    public static int rcPick(akl_render_view* view, int x, int y, MoniturbineControl.EntityType* type, int* stageIndex, int* index) => 0;
+
+    public static void rcSetLightOn(akl_render_view* view, bool on) => view->light_on = on;
+    public static void rcSetAmbientOn(akl_render_view* view, bool on) => view->ambient_on = on;
+    public static void rcSetHeadlightOn(akl_render_view* view, bool on) => view->headlight_on = on;
 
     public static void rcSetViewSize(akl_render_view* view, uint width, uint height)
     {
