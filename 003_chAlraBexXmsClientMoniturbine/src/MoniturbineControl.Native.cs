@@ -129,7 +129,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		/// <summary>
 		/// Called with true when the mouse moves: the rest starts again where it is. Called with
 		/// false on each mouseTimer tick: once the mouse has rested PopUpGraphTime milliseconds,
-		/// ItemMouseHover is raised for what is under it, once per rest.
+		/// ItemMouseHover is raised for what is under it and the timer stops, so once per rest.
 		/// </summary>
 		private void mouseRest(bool moved)
 		{
@@ -139,6 +139,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 				this.mouseRestPos = this.mousePos;
 				this.stopWatchTime = now;
 				this.mouseTimer.Enabled = true;
+				return;
+			}
+			if (!this.mouseTimer.Enabled)
+			{
 				return;
 			}
 			this.popupTime = (now - this.stopWatchTime) * 1000 / this.perfermanceCounterFrequency;

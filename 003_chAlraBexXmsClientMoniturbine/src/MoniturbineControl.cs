@@ -756,10 +756,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				return Color.FromArgb((int)(this.engineModelManager->warning_color[0]),
+				return Color.FromArgb((int)(this.engineModelManager->warning_color[3]),
+											  (int)(this.engineModelManager->warning_color[0]),
 											  (int)(this.engineModelManager->warning_color[1]),
-											  (int)(this.engineModelManager->warning_color[2]),
-											  (int)(this.engineModelManager->warning_color[3]));
+											  (int)(this.engineModelManager->warning_color[2]));
 			}
 			set
 			{
@@ -787,10 +787,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				return Color.FromArgb((int)(this.engineModelManager->alarm_color[0]),
+				return Color.FromArgb((int)(this.engineModelManager->alarm_color[3]),
+											  (int)(this.engineModelManager->alarm_color[0]),
 											  (int)(this.engineModelManager->alarm_color[1]),
-											  (int)(this.engineModelManager->alarm_color[2]),
-											  (int)(this.engineModelManager->alarm_color[3]));
+											  (int)(this.engineModelManager->alarm_color[2]));
 			}
 			set
 			{
