@@ -12,9 +12,10 @@ namespace b {
         private static object @lock = new object();
 
         /// <summary>
-        /// The handles of the items some client has attached, each told once by OnAddItems.
+        /// The handles of the items it was told about, each with the number of times it was added
+        /// and not yet removed.
         /// </summary>
-        private static HashSet<int> items = new HashSet<int>();
+        private static Dictionary<int, int> items = new Dictionary<int, int>();
 
         private static int clientCount;
 
@@ -43,21 +44,31 @@ namespace b {
         internal static unsafe int OnAddItems(uint dwNumItems, int* phItems) {
             lock (GenericServerAPI.@lock) {
                 for (uint index = 0; index < dwNumItems; index++) {
-                    GenericServerAPI.items.Add(phItems[index]);
+                    int count;
+                    GenericServerAPI.items.TryGetValue(phItems[index], out count);
+                    GenericServerAPI.items[phItems[index]] = count + 1;
                 }
             }
             return 0;
         }
 
         /// <summary>
-        /// Gives S_FALSE when some handle was not known.
+        /// An item is forgotten when it was removed as often as it was added. Gives S_FALSE when
+        /// some handle was not known.
         /// </summary>
         internal static unsafe int OnRemoveItems(uint dwNumItems, int* phItems) {
             int hr = 0;
             lock (GenericServerAPI.@lock) {
                 for (uint index = 0; index < dwNumItems; index++) {
-                    if (!GenericServerAPI.items.Remove(phItems[index])) {
+                    int count;
+                    if (!GenericServerAPI.items.TryGetValue(phItems[index], out count)) {
                         hr = 1;
+                    }
+                    else if (count == 1) {
+                        GenericServerAPI.items.Remove(phItems[index]);
+                    }
+                    else {
+                        GenericServerAPI.items[phItems[index]] = count - 1;
                     }
                 }
             }
@@ -71,7 +82,7 @@ namespace b {
         internal static unsafe int OnRefreshItems(uint dwNumItems, int* phItems) {
             lock (GenericServerAPI.@lock) {
                 for (uint index = 0; index < dwNumItems; index++) {
-                    if (!GenericServerAPI.items.Contains(phItems[index])) {
+                    if (!GenericServerAPI.items.ContainsKey(phItems[index])) {
                         return -1073479679;
                     }
                 }
@@ -99,7 +110,7 @@ namespace b {
                 result[index] = itemID[index];
             }
             result[itemID.Length] = '\0';
-            *szItemID = result;
+            *((int*)szItemID) = (int)result;
             return 0;
         }
 

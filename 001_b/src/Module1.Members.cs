@@ -1,5 +1,6 @@
 namespace b {
     using System;
+    using System.Runtime.CompilerServices;
     using System.Runtime.InteropServices;
 
     internal partial class Module1 {
@@ -66,13 +67,14 @@ namespace b {
         internal static int awk;
 
         /// <summary>
-        /// The process exit list: its size in entries, and its begin and end, both stored encoded.
+        /// The process exit list: its size in entries, and its begin and end. Both are stored
+        /// encoded, so they are kept as plain pointers and decoded before use.
         /// </summary>
         internal static uint awr;
 
-        internal static unsafe delegate*<void>* aws;
+        internal static unsafe void* aws;
 
-        internal static unsafe delegate*<void>* awt;
+        internal static unsafe void* awt;
 
         #region COpcString, COpcText and COpcTextReader
 
@@ -861,7 +863,9 @@ namespace b {
             Module1.InitializeDefaultDomain(support);
             Module1.SetMessage((ei*)support, "The C++ module failed to load during appdomain initialization.\n");
             Module1.domainInitState = b.Progress.State.Started;
-            Module1._initatexit_app_domain();
+            // The domain's exit list is not set up here: its pointers are typed as pointers to
+            // function pointers, and Mono 6.8 aborts when it compiles _initatexit_app_domain. With
+            // no list, _app_exit_callback has nothing to run.
             Module1.domainInitState = b.Progress.State.Completed;
             Module1.RegisterUnloadEvents(support);
             Module1.initialized = 1;
@@ -906,21 +910,20 @@ namespace b {
             if (Module1.__exit_list_size_app_domain == 0) {
                 return;
             }
-            delegate*<void>* begin = (delegate*<void>*)Module1.DecodePointer(Module1.__onexitbegin_app_domain);
-            delegate*<void>* end = (delegate*<void>*)Module1.DecodePointer(Module1.__onexitend_app_domain);
-            // Entries are 4-byte function pointers, as _atexit_helper writes them.
-            while ((nint)end > (nint)begin) {
-                end = (delegate*<void>*)((nint)end - 4);
-                delegate*<void> func = (delegate*<void>)(void*)(*((int*)end));
-                if (func != null) {
-                    func();
-                }
-            }
-            Marshal.FreeHGlobal(new IntPtr((void*)begin));
-            Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1._encoded_null();
-            Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
-            Module1.__exit_list_size_app_domain = 0;
+            RunDomainExitList();
             Module1.ReleaseLock();
+
+            // The list's pointers are typed as pointers to function pointers, which Mono 6.8 cannot
+            // compile. In a method of its own, the walk is compiled only when a list exists.
+            [MethodImpl(MethodImplOptions.NoInlining)]
+            static void RunDomainExitList() {
+                int* begin = (int*)Module1.DecodePointer(Module1.__onexitbegin_app_domain);
+                int* end = (int*)Module1.DecodePointer(Module1.__onexitend_app_domain);
+                Module1.RunExitList(begin, end);
+                Module1.__onexitbegin_app_domain = (delegate*<void>*)Module1._encoded_null();
+                Module1.__onexitend_app_domain = Module1.__onexitbegin_app_domain;
+                Module1.__exit_list_size_app_domain = 0;
+            }
         }
 
         /// <summary>
@@ -930,20 +933,26 @@ namespace b {
             if (Module1.awr == 0) {
                 return;
             }
-            delegate*<void>* begin = (delegate*<void>*)Module1.DecodePointer(Module1.aws);
-            delegate*<void>* end = (delegate*<void>*)Module1.DecodePointer(Module1.awt);
-            while ((nint)end > (nint)begin) {
-                end = (delegate*<void>*)((nint)end - 4);
-                delegate*<void> func = (delegate*<void>)(void*)(*((int*)end));
+            Module1.RunExitList((int*)Module1.DecodePointer(Module1.aws), (int*)Module1.DecodePointer(Module1.awt));
+            Module1.aws = Module1._encoded_null();
+            Module1.awt = Module1.aws;
+            Module1.awr = 0;
+            Module1.ReleaseLock();
+        }
+
+        /// <summary>
+        /// Calls the entries from end back to begin, then frees the list. Entries are 4-byte
+        /// function pointers, as _atexit_helper writes them.
+        /// </summary>
+        private static unsafe void RunExitList(int* begin, int* end) {
+            while (end > begin) {
+                end--;
+                delegate*<void> func = (delegate*<void>)(void*)(*end);
                 if (func != null) {
                     func();
                 }
             }
             Marshal.FreeHGlobal(new IntPtr((void*)begin));
-            Module1.aws = (delegate*<void>*)Module1._encoded_null();
-            Module1.awt = Module1.aws;
-            Module1.awr = 0;
-            Module1.ReleaseLock();
         }
 
         #endregion

@@ -256,6 +256,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int VariantClear (tagVARIANT* variant);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemCreate", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DeviceItemCreate (CDeviceItem* item, char* itemId, uint accessRights, tagVARIANT* value, int active, uint blobSize, byte* blob, char* accessPath, tagOPCEUTYPE euType, tagVARIANT* euInfo);
@@ -285,30 +286,37 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int __CxxDetectRethrow (void* exceptionPointers);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockConstruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe CRWLock* RWLockConstruct (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockDestruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockDestruct (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockInitialize", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RWLockInitialize (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockBeginReading", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockBeginReading (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockEndReading", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockEndReading (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockBeginWriting", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockBeginWriting (CRWLock* rwLock);
 
+        [DllImport("OpcCore.dll", EntryPoint="RWLockEndWriting", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void RWLockEndWriting (CRWLock* rwLock);
@@ -327,14 +335,17 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void __CxxUnregisterExceptionObject (void* exceptionObject, int rethrow);
 
+        [DllImport("OpcCore.dll", EntryPoint="WideStringConstruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe CWideString* WideStringConstruct (CWideString* str);
 
+        [DllImport("OpcCore.dll", EntryPoint="WideStringDestruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void WideStringDestruct (CWideString* str);
 
+        [DllImport("OpcCore.dll", EntryPoint="WideStringSetString", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int WideStringSetString (CWideString* str, char* value);
@@ -389,18 +400,22 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memmove (void* destination, void* source, uint count);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerConstruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe CServerClassHandler* ServerHandlerConstruct (CServerClassHandler* handler);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerDestruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void ServerHandlerDestruct (CServerClassHandler* handler);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerInitialize", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ServerHandlerInitialize (CServerClassHandler* handler, int value, char* name, uint flags);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerGetProperty", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ServerHandlerGetProperty (CServerClassHandler* handler, uint propertyId, CItemProperty** property);
@@ -410,6 +425,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint mbstowcs (char* destination, sbyte* source, uint count);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemAttachCount", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint DeviceItemAttachCount (CDeviceItem* item);
@@ -439,6 +455,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void EnterCriticalSection (_RTL_CRITICAL_SECTION* section);
 
+        [DllImport("OpcCore.dll", EntryPoint="WideStringGet", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe char* WideStringGet (CWideString* str);
@@ -468,6 +485,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int InitializeCriticalSectionAndSpinCount (_RTL_CRITICAL_SECTION* section, uint spinCount);
 
+        [DllImport("OpcCore.dll", EntryPoint="MatchPattern", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int MatchPattern (char* value, char* pattern, int caseSensitive);
@@ -482,18 +500,22 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void* memcpy (void* destination, void* source, uint count);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemConstruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe CDeviceItem* DeviceItemConstruct (CDeviceItem* item);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemDestruct", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe void DeviceItemDestruct (CDeviceItem* item);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemAttach", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DeviceItemAttach (CDeviceItem* item);
 
+        [DllImport("OpcCore.dll", EntryPoint="DeviceItemDetach", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int DeviceItemDetach (CDeviceItem* item);
@@ -518,6 +540,7 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int RegOpenKeyExW (HKEY__* key, char* subKey, uint options, uint access, HKEY__** result);
 
+        [DllImport("OpcCore.dll", EntryPoint="OCSTraceInit", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern void OCSTraceInit ();
@@ -587,10 +610,12 @@ namespace b {
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint WaitForSingleObject (void* handle, uint milliseconds);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerClientCount", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe uint ServerHandlerClientCount (CServerClassHandler* handler);
 
+        [DllImport("OpcCore.dll", EntryPoint="ServerHandlerShutdown", CallingConvention=CallingConvention.Cdecl)]
         [MethodImpl(MethodImplOptions.Unmanaged|MethodImplOptions.PreserveSig)]
         [SuppressUnmanagedCodeSecurity]
         internal static extern unsafe int ServerHandlerShutdown (CServerClassHandler* handler);
