@@ -696,20 +696,7 @@ namespace b {
         }
 
         internal static unsafe uint bhj(ATL.dw* map, uint nElements) {
-            ulong bins = (ulong)((double)nElements / (double)(*((float*)((nint)map + 12))));
-            if (bins < 17) {
-                bins = 17;
-            }
-            for (;; bins++) {
-                ulong divisor = 2;
-                while (divisor * divisor <= bins && bins % divisor != 0) {
-                    divisor++;
-                }
-                if (divisor * divisor > bins) {
-                    break;
-                }
-            }
-            return (bins > uint.MaxValue) ? uint.MaxValue : (uint)bins;
+            return Module1.bgw((ATL.dv*)map, nElements);
         }
 
         internal static unsafe ATL.dw.CNode* bhp(ATL.dw* map, ATL.dw.CNode* pNode) {
