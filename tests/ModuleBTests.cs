@@ -8,9 +8,8 @@ namespace Tests
     using ATL = b.ATL;
 
     /// <summary>
-    /// Does the OPC core's part as examples/ModuleBCore does: records and strings come from the
-    /// module's C runtime (the stand-in in stubs/ModuleBHost), so they lie where its 32-bit fields
-    /// reach.
+    /// Does the OPC core's part as examples/ModuleBCore does: strings come from the module's C
+    /// runtime (the stand-in in stubs/ModuleBHost), so they lie where its 32-bit fields reach.
     /// </summary>
     internal static unsafe class ModuleBCore
     {
@@ -33,66 +32,29 @@ namespace Tests
             return (int*)((byte*)record + offset);
         }
 
-        public static CMyDataServer* CreateServer(string className)
+        /// <summary>
+        /// Starts the module and gets its server as the core does.
+        /// </summary>
+        public static CMyDataServer* Start(string className)
         {
-            CMyDataServer* server = (CMyDataServer*)Module1.@new((uint)sizeof(CMyDataServer));
-            Module1.memset(server, 0, (uint)sizeof(CMyDataServer));
-            Module1.ServerHandlerConstruct((CServerClassHandler*)server);
-            Module1.ServerHandlerInitialize((CServerClassHandler*)server, 0, className == null ? null : Wide(className), 0);
-            Module1.ConstructDeviceItemArray((dp*)At(server, 164));
-            Module1.RWLockConstruct((CRWLock*)At(server, 176));
-            Module1.RWLockInitialize((CRWLock*)At(server, 176));
-            ConstructBranch(Module1.GetRootBranch(server), "", null);
-            return server;
-        }
-
-        static void ConstructBranch(CSASBranch* branch, string name, CSASBranch* parent)
-        {
-            Module1.WideStringConstruct((CWideString*)branch);
-            Module1.WideStringSetString((CWideString*)branch, Wide(name));
-            *At(branch, 4) = (int)parent;
-            Module1.ConstructBranchMap((ATL.dv*)At(branch, 8), 17, 0.75f, 0.25f, 2.25f, 10);
-            Module1.ConstructLeafMap((ATL.dw*)At(branch, 56), 17, 0.75f, 0.25f, 2.25f, 10);
-        }
-
-        public static CSASBranch* AddBranch(CSASBranch* parent, string name)
-        {
-            CSASBranch* branch = (CSASBranch*)Module1.@new((uint)sizeof(CSASBranch));
-            ConstructBranch(branch, name, parent);
-            ATL.dv* map = (ATL.dv*)At(parent, 8);
-            char* key = Module1.GetWideStringBuffer((CWideString*)branch);
-            uint hash = Module1.HashString(&key);
-            ATL.dv.CNode* node = Module1.NewBranchNode(map, &key, hash % (uint)*At(map, 8), hash);
-            *At(node, 4) = (int)branch;
-            return branch;
+            Assert.Equal(0, Module1.OnStartServer(Wide(className), Wide("Tests vendor")));
+            return (CMyDataServer*)Module1.OnGetServerHandler(Wide("Any class"));
         }
 
         /// <summary>
-        /// A VT_I4 item with the plug-in's handle, kept in the server's item array and, when a
-        /// branch is given, as a leaf of it.
+        /// A VT_I4 item with the plug-in's handle, added by the module and, when a branch is given,
+        /// as a leaf of it.
         /// </summary>
         public static CMyDeviceItem* CreateItem(CMyDataServer* server, CSASBranch* branch, string name, uint handle, uint accessRights)
         {
-            CMyDeviceItem* item = (CMyDeviceItem*)Module1.@new((uint)sizeof(CMyDeviceItem));
-            Module1.DeviceItemConstruct((CDeviceItem*)item);
             tagVARIANT value;
             Module1.memset(&value, 0, (uint)sizeof(tagVARIANT));
             *(ushort*)&value = 3;
-            Assert.Equal(0, Module1.CreateDeviceItem(item, handle, Wide(name), accessRights, &value, 1, 0, null, null, 0, null));
-            int slot = (int)item;
-            Assert.Equal(1, Module1.AddDeviceItem((ATL.dq*)At(server, 164), (CMyDeviceItem**)&slot));
+            int item = 0;
+            Assert.Equal(0, Module1.AddItem(server, handle, Wide(name), accessRights, &value, (CMyDeviceItem**)&item));
             if (branch != null)
-            {
-                CSASLeaf* leaf = (CSASLeaf*)Module1.@new((uint)sizeof(CSASLeaf));
-                Module1.WideStringConstruct((CWideString*)leaf);
-                Module1.CreateLeaf(leaf, Wide(name), (CDeviceItem*)item);
-                ATL.dw* map = (ATL.dw*)At(branch, 56);
-                char* key = Module1.GetWideStringBuffer(Module1.GetLeafName(leaf));
-                uint hash = Module1.HashString(&key);
-                ATL.dw.CNode* node = Module1.NewLeafNode(map, &key, hash % (uint)*At(map, 8), hash);
-                *At(node, 4) = (int)leaf;
-            }
-            return item;
+                Assert.Equal(0, Module1.AddLeaf(branch, Wide(name), (CDeviceItem*)item));
+            return (CMyDeviceItem*)item;
         }
 
         public static int Refresh(CMyDataServer* server, CMyDeviceItem** items, int count, int* errors)
@@ -123,37 +85,38 @@ namespace Tests
         [Fact]
         public void ClientConnectHandsOutTheRootBranchAndDisconnectGoesThroughThePlugin()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Connect");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Connect");
             int customData = 0;
             Assert.Equal(0, Module1.OnClientConnect(server, (void**)&customData));
             Assert.Equal((int)Module1.GetRootBranch(server), customData);
             Assert.Equal(0, Module1.OnClientDisconnect(server, (void**)&customData));
             // The plug-in refuses a disconnect with no client left, and the module passes that on.
             Assert.Equal(E_UNEXPECTED, Module1.OnClientDisconnect(server, (void**)&customData));
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
-        public void ServerStatusGivesBandwidthStateAndVendor()
+        public void StartHandsTheCoreOneRunningServerWithTheVendorAndStopTakesItBack()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Status");
-            *ModuleBCore.At(server, 224) = 250;
-            Module1.SetServerState(server, (tagOPCSERVERSTATE)1);
-            Module1.gVendorName = ModuleBCore.Wide("Tests vendor");
+            Assert.Equal(0, Module1.OnStartServer(ModuleBCore.Wide("Tests.Status"), ModuleBCore.Wide("Tests vendor")));
+            CMyDataServer* server = (CMyDataServer*)Module1.OnGetServerHandler(ModuleBCore.Wide("Tests.Status"));
+            Assert.True(server != null);
             uint bandWidth = 0;
             tagOPCSERVERSTATE state = 0;
             int vendor = 0;
             Assert.Equal(0, Module1.GetServerStatus(server, &bandWidth, &state, (char**)&vendor));
-            Assert.Equal(250u, bandWidth);
-            Assert.Equal(1, (int)state);
+            Assert.Equal(100u, bandWidth);
+            Assert.Equal(tagOPCSERVERSTATE.OPC_STATUS_RUNNING, state);
             Assert.Equal("Tests vendor", ModuleBCore.Text(vendor));
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
+            Assert.True(Module1.OnGetServerHandler(ModuleBCore.Wide("Tests.Status")) == null);
         }
 
         [Fact]
         public void ServerStatusFailsAndLeavesOutputsWhenInitializationFailed()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer(null);
+            Assert.Equal(E_INVALIDARG, Module1.OnStartServer(null, ModuleBCore.Wide("Tests vendor")));
+            CMyDataServer* server = (CMyDataServer*)Module1.OnGetServerHandler(null);
             uint bandWidth = 7;
             tagOPCSERVERSTATE state = (tagOPCSERVERSTATE)7;
             int vendor = 7;
@@ -161,13 +124,13 @@ namespace Tests
             Assert.Equal(7u, bandWidth);
             Assert.Equal(7, (int)state);
             Assert.Equal(7, vendor);
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void PluginHearsOfAnItemOnlyOnFirstAttachAndLastDetach()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Attach");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Attach");
             CMyDeviceItem* item = ModuleBCore.CreateItem(server, null, "Attach.Item", 1301, 1);
             int error = 0;
             Assert.Equal(0, Module1.AttachDeviceItem(item));
@@ -179,15 +142,15 @@ namespace Tests
             Assert.Equal(OPC_E_INVALIDHANDLE, error);
             // A detach with no attach left fails in the core.
             Assert.Equal(E_FAIL, Module1.DetachDeviceItem(item));
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void ItemArrayGrowsFindsRemovesAndRemoveAllEmptiesIt()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Array");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Array");
             ATL.dq* array = (ATL.dq*)ModuleBCore.At(server, 164);
-            CSASBranch* branch = ModuleBCore.AddBranch(Module1.GetRootBranch(server), "Array");
+            CSASBranch* branch = Module1.AddBranch(Module1.GetRootBranch(server), ModuleBCore.Wide("Array"));
             CMyDeviceItem* first = ModuleBCore.CreateItem(server, branch, "First", 1401, 1);
             CMyDeviceItem* second = ModuleBCore.CreateItem(server, branch, "Second", 1402, 1);
             CMyDeviceItem* third = ModuleBCore.CreateItem(server, branch, "Third", 1403, 1);
@@ -204,13 +167,13 @@ namespace Tests
             Assert.Equal(0, Module1.RemoveAllItems(server));
             Assert.Equal(0, Module1.GetDeviceItemCount(array));
             Assert.True(Module1.IsBranchMapEmpty((ATL.dv*)ModuleBCore.At(Module1.GetRootBranch(server), 8)));
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void RefreshPacksTheHandlesAndWritesThePluginsErrorToEachItem()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Refresh");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Refresh");
             CMyDeviceItem* known = ModuleBCore.CreateItem(server, null, "Refresh.Known", 1501, 1);
             CMyDeviceItem* unknown = ModuleBCore.CreateItem(server, null, "Refresh.Unknown", 1502, 1);
             Module1.AttachDeviceItem(known);
@@ -228,15 +191,15 @@ namespace Tests
             Assert.Equal(5, errors[1]);
             Assert.Equal(OPC_E_INVALIDHANDLE, errors[2]);
             Module1.DetachDeviceItem(known);
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void FullItemIdComesFromTheBranchTreeInModeZeroAndFromThePluginOtherwise()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Browse");
-            CSASBranch* plant = ModuleBCore.AddBranch(Module1.GetRootBranch(server), "Plant");
-            CSASBranch* boiler = ModuleBCore.AddBranch(plant, "Boiler");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Browse");
+            CSASBranch* plant = Module1.AddBranch(Module1.GetRootBranch(server), ModuleBCore.Wide("Plant"));
+            CSASBranch* boiler = Module1.AddBranch(plant, ModuleBCore.Wide("Boiler"));
             ModuleBCore.CreateItem(server, boiler, "Temperature", 1601, 1);
             int position = (int)boiler;
             int itemID = 0;
@@ -256,14 +219,14 @@ namespace Tests
             {
                 Module1.gdwBrowseMode = 0;
             }
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void BrowseLeafsKeepsOnlyTheLeafsPassingNameTypeAndAccessFilters()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Filter");
-            CSASBranch* branch = ModuleBCore.AddBranch(Module1.GetRootBranch(server), "Tank");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Filter");
+            CSASBranch* branch = Module1.AddBranch(Module1.GetRootBranch(server), ModuleBCore.Wide("Tank"));
             ModuleBCore.CreateItem(server, branch, "Level1", 1701, 1);
             ModuleBCore.CreateItem(server, branch, "level2", 1702, 3);
             ModuleBCore.CreateItem(server, branch, "Valve", 1703, 3);
@@ -279,19 +242,19 @@ namespace Tests
             Assert.Equal(3u, count);
             Assert.Equal(1, Module1.BrowseLeafs(branch, ModuleBCore.Wide("*"), 5, 0, &count, (char***)&names));
             Assert.Equal(0u, count);
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
         }
 
         [Fact]
         public void MapsGrowPastTheirThresholdAndStillFindEveryKey()
         {
-            CMyDataServer* server = ModuleBCore.CreateServer("Tests.Map");
+            CMyDataServer* server = ModuleBCore.Start("Tests.Map");
             CSASBranch* root = Module1.GetRootBranch(server);
             ATL.dv* map = (ATL.dv*)ModuleBCore.At(root, 8);
             Assert.Equal(38, *ModuleBCore.At(map, 24));
             Assert.Equal(0, *ModuleBCore.At(map, 28));
             for (int index = 0; index < 39; index++)
-                ModuleBCore.AddBranch(root, "Branch" + index);
+                Module1.AddBranch(root, ModuleBCore.Wide("Branch" + index));
             Assert.Equal(39u, Module1.GetBranchMapCount(map));
             // 39 nodes at load 0.75 need 52 bins, raised to the prime 53.
             Assert.Equal(53, *ModuleBCore.At(map, 8));
@@ -312,7 +275,7 @@ namespace Tests
             Assert.Equal(39, visited);
             char* key = ModuleBCore.Wide("ab");
             Assert.Equal(3299u, Module1.HashString(&key));
-            Module1.DeleteDataServer(server, 1);
+            Module1.OnStopServer();
             Assert.ThrowsAny<Exception>(() => { char* none = null; Module1.HashString(&none); });
         }
     }

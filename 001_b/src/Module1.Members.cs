@@ -41,7 +41,7 @@ namespace b {
         internal static unsafe char* gVendorName;
 
         /// <summary>
-        /// The single server object, created by the host.
+        /// The single server object, created by the module's start when the host calls it.
         /// </summary>
         internal static unsafe CMyDataServer* gpDataServer;
 
@@ -348,6 +348,47 @@ namespace b {
         internal static unsafe void bez(CSASBranch* branch) {
             Module1.bfl(branch, 0);
             Module1.WideStringDestruct((CWideString*)branch);
+        }
+
+        /// <summary>
+        /// Constructs a branch, the counterpart of bez: its name, its parent at 4, its branch map at 8
+        /// and its leaf map at 56.
+        /// </summary>
+        internal static unsafe CSASBranch* ConstructBranch(CSASBranch* branch, char* szName, CSASBranch* parent) {
+            Module1.WideStringConstruct((CWideString*)branch);
+            Module1.WideStringSetString((CWideString*)branch, szName);
+            *((int*)((nint)branch + 4)) = (int)parent;
+            Module1.ConstructBranchMap((ATL.dv*)((nint)branch + 8), 17, 0.75f, 0.25f, 2.25f, 10);
+            Module1.ConstructLeafMap((ATL.dw*)((nint)branch + 56), 17, 0.75f, 0.25f, 2.25f, 10);
+            return branch;
+        }
+
+        /// <summary>
+        /// Adds a new child branch named szName, keyed by its name in the branch map.
+        /// </summary>
+        internal static unsafe CSASBranch* AddBranch(CSASBranch* branch, char* szName) {
+            CSASBranch* child = Module1.ConstructBranch((CSASBranch*)Module1.@new((uint)sizeof(CSASBranch)), szName, branch);
+            ATL.dv* map = (ATL.dv*)((nint)branch + 8);
+            char* key = Module1.GetWideStringBuffer((CWideString*)child);
+            uint hash = Module1.HashString(&key);
+            ATL.dv.CNode* node = Module1.NewBranchNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
+            *((int*)((nint)node + 4)) = (int)child;
+            return child;
+        }
+
+        /// <summary>
+        /// Adds a leaf named szName for the device item, keyed by its name in the leaf map.
+        /// </summary>
+        internal static unsafe int AddLeaf(CSASBranch* branch, char* szName, CDeviceItem* pDItem) {
+            CSASLeaf* leaf = (CSASLeaf*)Module1.@new((uint)sizeof(CSASLeaf));
+            Module1.WideStringConstruct((CWideString*)leaf);
+            int hr = Module1.CreateLeaf(leaf, szName, pDItem);
+            ATL.dw* map = (ATL.dw*)((nint)branch + 56);
+            char* key = Module1.GetWideStringBuffer(Module1.GetLeafName(leaf));
+            uint hash = Module1.HashString(&key);
+            ATL.dw.CNode* node = Module1.NewLeafNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
+            *((int*)((nint)node + 4)) = (int)leaf;
+            return hr;
         }
 
         /// <summary>
@@ -793,6 +834,51 @@ namespace b {
             Module1.RWLockDestruct((CRWLock*)((nint)server + 176));
             Module1.DestructDeviceItemArray((ATL.dq*)((nint)server + 164));
             Module1.ServerHandlerDestruct((CServerClassHandler*)server);
+        }
+
+        /// <summary>
+        /// Constructs the server, the counterpart of bcf: the core's handler initialized with the
+        /// class name, the item array, the lock, no worker, the running state, the bandwidth and the
+        /// root branch, which has no name.
+        /// </summary>
+        internal static unsafe CMyDataServer* ConstructDataServer(CMyDataServer* server, char* szServerClassID) {
+            Module1.memset(server, 0, (uint)sizeof(CMyDataServer));
+            Module1.ServerHandlerConstruct((CServerClassHandler*)server);
+            Module1.ServerHandlerInitialize((CServerClassHandler*)server, 0, szServerClassID, 0);
+            Module1.ConstructDeviceItemArray((dp*)((nint)server + 164));
+            Module1.RWLockConstruct((CRWLock*)((nint)server + 176));
+            Module1.RWLockInitialize((CRWLock*)((nint)server + 176));
+            Module1.SetServerState(server, tagOPCSERVERSTATE.OPC_STATUS_RUNNING);
+            *((int*)((nint)server + 224)) = 100;
+            Module1.ConstructBranch(Module1.GetRootBranch(server), null, null);
+            return server;
+        }
+
+        /// <summary>
+        /// Creates a device item with the plug-in's handle in the server's item array, which owns it.
+        /// </summary>
+        internal static unsafe int AddItem(CMyDataServer* server, uint dwAppItemHandle, char* szItemID, uint dwAccessRights, tagVARIANT* pvValue, CMyDeviceItem** ppItem) {
+            CMyDeviceItem* item = (CMyDeviceItem*)Module1.@new((uint)sizeof(CMyDeviceItem));
+            Module1.DeviceItemConstruct((CDeviceItem*)item);
+            int hr = Module1.CreateDeviceItem(item, dwAppItemHandle, szItemID, dwAccessRights, pvValue, 1, 0, null, null, 0, null);
+            *((int*)ppItem) = (int)item;
+            Module1.AddDeviceItem((ATL.dq*)((nint)server + 164), ppItem);
+            return hr;
+        }
+
+        /// <summary>
+        /// The module's start, called once by the host: creates the server that OnGetServerHandler
+        /// hands the core and keeps the vendor text. Gives the server's initialization result.
+        /// </summary>
+        internal static unsafe int OnStartServer(char* szServerClassID, char* szVendorName) {
+            Module1.gVendorName = szVendorName;
+            Module1.gpDataServer = Module1.ConstructDataServer((CMyDataServer*)Module1.@new((uint)sizeof(CMyDataServer)), szServerClassID);
+            return Module1.GetInitFailure((CServerClassHandler*)Module1.gpDataServer);
+        }
+
+        internal static unsafe void OnStopServer() {
+            Module1.DeleteDataServer(Module1.gpDataServer, 1);
+            Module1.gpDataServer = null;
         }
 
         #region Module load and unload

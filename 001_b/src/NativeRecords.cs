@@ -203,6 +203,7 @@ namespace b {
     }
 
     internal enum tagOPCSERVERSTATE {
+        OPC_STATUS_RUNNING = 1
     }
 
     internal enum tagOPCNAMESPACETYPE {
