@@ -15,11 +15,8 @@ namespace Tests
     {
         public static char* Wide(string text)
         {
-            char* result = (char*)Module1.OpcAlloc((uint)((text.Length + 1) * 2));
-            for (int index = 0; index < text.Length; index++)
-                result[index] = text[index];
-            result[text.Length] = '\0';
-            return result;
+            fixed (char* value = text)
+                return Module1.OpcStrDup(value);
         }
 
         public static string Text(int pointer)

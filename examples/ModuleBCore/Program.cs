@@ -67,12 +67,9 @@ namespace ModuleBCore {
         }
 
         private static char* Wide(string text) {
-            char* result = (char*)Module1.OpcAlloc((uint)((text.Length + 1) * 2));
-            for (int index = 0; index < text.Length; index++) {
-                result[index] = text[index];
+            fixed (char* value = text) {
+                return Module1.OpcStrDup(value);
             }
-            result[text.Length] = '\0';
-            return result;
         }
 
         /// <summary>
