@@ -2625,9 +2625,10 @@ namespace b {
                                 *((int*)__pexit_list_size) = (int)(size + grow);
                             }
                             catch (OutOfMemoryException) {
-                                // If the larger block cannot be had, a smaller reallocation is
-                                // tried so the registration can still go through.
-                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*((int*)__pexit_list_size) * 4 + 8));
+                                // If the larger block cannot be had, a smaller reallocation of
+                                // four more entries is tried so the registration can still go
+                                // through.
+                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*((int*)__pexit_list_size) * 4 + 16));
                                 // end is rebased onto the new block by keeping its byte distance
                                 // from the old begin.
                                 end = (delegate*<void>*)((nint)block.ToPointer() - (nint)begin + (nint)end);
