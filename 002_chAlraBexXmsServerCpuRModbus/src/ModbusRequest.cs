@@ -133,7 +133,12 @@ namespace ch.AlraBex.Xms.Server.CpuR.Modbus
             // m_socket is null only if the Socket constructor itself failed on the first call.
             if (m_socket != null)
             {
-                m_socket.Disconnect(reuseSocket: false);
+                // A socket whose connect failed is only closed, so the connect error is the one
+                // raised.
+                if (m_socket.Connected)
+                {
+                    m_socket.Disconnect(reuseSocket: false);
+                }
                 m_socket.Close();
             }
         }
