@@ -65,6 +65,8 @@ namespace Tests
 
             MoniturbineConfiguration loaded = new MoniturbineConfiguration();
             loaded.Load(path);
+            // Load releases the file, so it is saved over at once.
+            saved.Save(path);
             foreach (FieldInfo field in typeof(MoniturbineConfiguration).GetFields())
             {
                 if (field.FieldType != typeof(StageConfigInfo[]))

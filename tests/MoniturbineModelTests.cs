@@ -105,10 +105,15 @@ namespace Tests
         public void CollectionsResizeTheModel()
         {
             MoniturbineShaft shaft = Describe(m_control);
-            shaft.Stages[0].Probes.Remove(shaft.Stages[0].Probes[1]);
+            // Only the last item is removed: another one, or one of another collection, changes nothing.
+            Assert.Equal(new[] { false, false, false, false, false }, new[] { shaft.Stages.Remove(shaft.Stages[0]),
+                shaft.Stages[0].Probes.Remove(shaft.Stages[1].Probes[0]), shaft.Stages[0].Blades.Remove(shaft.Stages[0].Blades[0]),
+                shaft.Bearings.Remove(shaft.Bearings[0]), shaft.Bearings[1].Accelerometers.Remove(shaft.Bearings[1].Accelerometers[0]) });
+            Assert.Equal(new[] { 2, 2, 3, 2, 2 }, new[] { shaft.Stages.Count, shaft.Stages[0].Probes.Count, shaft.Stages[0].Blades.Count,
+                shaft.Bearings.Count, shaft.Bearings[1].Accelerometers.Count });
+            Assert.True(shaft.Stages[0].Probes.Remove(shaft.Stages[0].Probes[1]));
             shaft.Stages[1].Blades.Clear();
-            shaft.Bearings[1].Accelerometers.Remove(shaft.Bearings[1].Accelerometers[0]);
-            shaft.Bearings.Remove(shaft.Bearings[1]);
+            Assert.True(shaft.Bearings.Remove(shaft.Bearings[1]));
 
             Assert.Equal(new[] { 1, 0, 1 }, new[] { shaft.Stages[0].Probes.Count, shaft.Stages[1].Blades.Count, shaft.Bearings.Count });
             Assert.Equal(100, shaft.Stages[0].Probes[100L].Id);
@@ -116,6 +121,28 @@ namespace Tests
             shaft.Stages.Clear();
             Assert.Equal(0, shaft.Stages.Count);
             Assert.Empty(shaft.Stages);
+        }
+
+        [Fact]
+        public void AddedItemsTakeANewSlotWithTheirId()
+        {
+            MoniturbineShaft shaft = Describe(m_control);
+            MoniturbineStage stage = shaft.Stages[0];
+            shaft.Stages.Add(stage);
+            stage.Probes.Add(stage.Probes[0]);
+            stage.Blades.Add(stage.Blades[0]);
+            shaft.Bearings.Add(shaft.Bearings[1]);
+            shaft.Bearings[1].Accelerometers.Add(shaft.Bearings[1].Accelerometers[0]);
+            shaft.Stages[2].Location = 5f;
+            stage.Probes[2].Angle = 5f;
+            stage.Blades[3].Clearance = 5f;
+            shaft.Bearings[2].Location = 5f;
+            shaft.Bearings[1].Accelerometers[2].Angle = 5f;
+
+            Assert.Equal(new long[] { 10, 100, 1000, 60, 61 }, new[] { shaft.Stages[2].Id, stage.Probes[2].Id, stage.Blades[3].Id,
+                shaft.Bearings[2].Id, shaft.Bearings[1].Accelerometers[2].Id });
+            Assert.Equal(new[] { 0f, 0f, 0f, 0f, 0f }, new[] { stage.Location, stage.Probes[0].Angle, stage.Blades[0].Clearance,
+                shaft.Bearings[1].Location, shaft.Bearings[1].Accelerometers[0].Angle });
         }
 
         [Fact]

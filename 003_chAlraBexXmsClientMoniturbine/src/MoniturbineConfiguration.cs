@@ -323,7 +323,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // With no resolver, DTDs or entities referenced by the file are not fetched while
             // loading.
             xmlDoc.XmlResolver = null;
-            xmlDoc.Load(new StreamReader(fileName));
+            using (StreamReader reader = new StreamReader(fileName))
+            {
+                xmlDoc.Load(reader);
+            }
             XmlElement root = xmlDoc.DocumentElement;
             // The root element's name is not checked, so any document is read as if it were a
             // MoniturbineConfiguration.

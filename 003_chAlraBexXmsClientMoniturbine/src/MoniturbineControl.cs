@@ -929,6 +929,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 				font = System.Drawing.SystemFonts.DefaultFont;
 				brush = new System.Drawing.SolidBrush(Color.Black);
 				e.Graphics.DrawString(s, font, brush, 100, 100);
+				brush.Dispose();
 			}
 		}
 

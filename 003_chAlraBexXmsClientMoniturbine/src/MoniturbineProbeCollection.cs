@@ -37,14 +37,15 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		}
         /// <summary>
         /// Grows the native array by one before appending, keeping the native size equal to the
-        /// list count.
+        /// list count. A probe can only be built on a slot that already exists, so the list gets a
+        /// probe on the new slot with the given probe's id.
         /// </summary>
         virtual public void Add(MoniturbineProbe probe)
         {
             int probeCount = this.Count;
             probeCount = probeCount+1;
             NativeFacade.probeArray_resize(m_engineModelManager, m_stageIndex, probeCount);
-            this.List.Add(probe);
+            this.List.Add(new MoniturbineProbe(m_engineModelManager, m_stageIndex, probeCount - 1, probe.Id));
         }
 
 		virtual public void Clear()
@@ -64,9 +65,17 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.CopyTo(probeArray, arrayIndex);
         }
 
+        /// <summary>
+        /// Only the last probe is removed: the native array shrinks at its end and every probe
+        /// keeps its slot. Any other probe leaves both sides as they were and false is returned.
+        /// </summary>
 		virtual public bool  Remove(MoniturbineProbe probe)
         {
             int probeCount = this.Count;
+            if (probeCount == 0 || this.List[probeCount - 1] != probe)
+            {
+                return false;
+            }
             probeCount = probeCount-1;
             NativeFacade.probeArray_resize(m_engineModelManager, m_stageIndex, probeCount);
             bool isRemoved = this.List.Remove(probe);

@@ -94,6 +94,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             }
             set
             {
+                m_flash = true;
                 NativeFacade.stageArray_set_clearance(m_engineModelManager, m_stageIndex, value);
             }
     	}

@@ -28,9 +28,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             // Grows the native stage count by one, then calls stageArray_resize_array. That call
             // follows every size change in this class.
+            // A stage can only be built on a slot that already exists, so the list gets a stage
+            // on the new slot with the given stage's id.
             NativeFacade.stageArray_resize(m_engineModelManager, NativeFacade.stageArray_get_size(m_engineModelManager) + 1);
             NativeFacade.stageArray_resize_array(m_engineModelManager);
-            this.List.Add(stage);
+            this.List.Add(new MoniturbineStage(m_engineModelManager, NativeFacade.stageArray_get_size(m_engineModelManager) - 1, stage.Id));
         }
 
 		virtual public void Clear()
@@ -62,8 +64,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
 		virtual public bool Remove(MoniturbineStage stage)
         {
-            // Shrinks the native count by one before removing from the list, keeping the same
-            // pairing as Add.
+            // Only the last stage is removed, since the native count shrinks at its end and every
+            // stage keeps its slot; any other stage leaves both sides as they were. The native
+            // count shrinks by one before the list, keeping the same pairing as Add.
+            if (this.Count == 0 || this.List[this.Count - 1] != stage)
+            {
+                return false;
+            }
             NativeFacade.stageArray_resize(m_engineModelManager, NativeFacade.stageArray_get_size(m_engineModelManager) - 1);
             NativeFacade.stageArray_resize_array(m_engineModelManager);
             bool isRemoved = this.List.Remove(stage);
@@ -84,7 +91,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 MoniturbineStage foundStage = null;
-                for (int i = 0; i < this.Count; i++)
+                for (int i = 0; i < this.List.Count; i++)
                 {
                     if (this.List[i].Id == id)
                     {

@@ -415,7 +415,8 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         /// <summary>
         /// The native count is raised by one before the item is appended, so that both sides hold
-        /// the same number afterwards.
+        /// the same number afterwards. An accelerometer can only be built on a slot that already
+        /// exists, so the list gets one on the new slot with the given accelerometer's id.
         /// </summary>
         public virtual unsafe void Add(MoniturbineAccelerometer accelerometer)
         {
@@ -424,7 +425,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             num = num + 1;
             // This call resizes the native storage for this bearing to the given count.
             Module1.bbq(m_engineModelManager, m_bearingIndex, num);
-            this.List.Add(accelerometer);
+            this.List.Add(new MoniturbineAccelerometer(m_engineModelManager, m_bearingIndex, num - 1, accelerometer.Id));
         }
 
         public virtual unsafe void Clear()
@@ -449,9 +450,14 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         [return: MarshalAs(UnmanagedType.@U1)]
         public virtual unsafe bool Remove(MoniturbineAccelerometer accelerometer)
         {
-            // The native count is lowered by one before the managed removal, and the value
-            // returned is whatever List.Remove reports.
+            // Only the last accelerometer is removed, since the native count shrinks at its end
+            // and every accelerometer keeps its slot; any other one leaves both sides as they
+            // were. The native count is lowered by one before the managed removal.
             int num = this.Count;
+            if (num == 0 || this.List[num - 1] != accelerometer)
+            {
+                return false;
+            }
             num = num - 1;
             Module1.bbq(m_engineModelManager, m_bearingIndex, num);
             bool result = this.List.Remove(accelerometer);
@@ -694,9 +700,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual unsafe void Add(MoniturbineBearing bearing)
         {
+            // A bearing can only be built on a slot that already exists, so the list gets one on
+            // the new slot with the given bearing's id.
             *(int*)((byte*)m_engineModelManager + 956) = *(int*)((byte*)m_engineModelManager + 956) + 1;
             Module1.bbm(m_engineModelManager);
-            this.List.Add(bearing);
+            this.List.Add(new MoniturbineBearing(m_engineModelManager, *(int*)((byte*)m_engineModelManager + 956) - 1, bearing.Id));
         }
 
         public virtual unsafe void Clear()
@@ -721,6 +729,12 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         [return: MarshalAs(UnmanagedType.@U1)]
         public virtual unsafe bool Remove(MoniturbineBearing bearing)
         {
+            // Only the last bearing is removed, since the native count shrinks at its end and
+            // every bearing keeps its slot; any other one leaves both sides as they were.
+            if (this.Count == 0 || this.List[this.Count - 1] != bearing)
+            {
+                return false;
+            }
             *(int*)((byte*)m_engineModelManager + 956) = *(int*)((byte*)m_engineModelManager + 956) - 1;
             Module1.bbm(m_engineModelManager);
             bool result = this.List.Remove(bearing);
@@ -1061,9 +1075,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             int num = this.Count;
             num = num + 1;
-            // The native blade storage for the stage is resized before the item is appended.
+            // The native blade storage for the stage is resized before the item is appended. A
+            // blade can only be built on a slot that already exists, so the list gets one on the
+            // new slot with the given blade's id.
             Module1.bbp(m_engineModelManager, m_stageIndex, num);
-            List.Add(stage);
+            List.Add(new MoniturbineBlade(m_engineModelManager, m_stageIndex, num - 1, stage.Id));
         }
 
         public virtual unsafe void Clear()
@@ -1088,6 +1104,12 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         public virtual unsafe bool Remove(MoniturbineBlade stage)
         {
             int num = Count;
+            // Only the last blade is removed, since the native count shrinks at its end and every
+            // blade keeps its slot; any other one leaves both sides as they were.
+            if (num == 0 || List[num - 1] != stage)
+            {
+                return false;
+            }
             num = num - 1;
             // The native count is lowered by one before the managed removal.
             Module1.bbp(m_engineModelManager, m_stageIndex, num);
