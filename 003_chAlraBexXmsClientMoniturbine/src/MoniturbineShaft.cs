@@ -100,13 +100,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// X and Y offsets share the block at byte offset 672. Index 0 selects X and index
 				// 1 selects Y, so swapping them exchanges the axes.
-				float num = *Module1.egb((rw*)checked((IntPtr)this.m_engineModelManager + 672), 0);
+				float num = *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0);
 				float result = num;
 				return result;
 			}
 			set
 			{
-				*Module1.egb((rw*)checked((IntPtr)this.m_engineModelManager + 672), 0) = value;
+				*Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0) = value;
 			}
 		}
 
@@ -114,13 +114,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				float num = *Module1.egb((rw*)checked((IntPtr)this.m_engineModelManager + 672), 1);
+				float num = *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1);
 				float result = num;
 				return result;
 			}
 			set
 			{
-				*Module1.egb((rw*)checked((IntPtr)this.m_engineModelManager + 672), 1) = value;
+				*Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1) = value;
 			}
 		}
 

@@ -143,7 +143,7 @@ internal static unsafe class Akl
         NativeFacade.stageArray_resize(model, 0);
         NativeFacade.stageArray_resize_array(model);
         model->bearing_count = 0;
-        Module1.bbm(model);
+        Module1.ResizeBearingTables(model);
         Marshal.FreeHGlobal((IntPtr)model);
     }
 
@@ -191,7 +191,7 @@ internal static unsafe class Akl
         {
             if (stageIndex == -1 || stageIndex == i)
             {
-                EngineStage* stage = Module1.bfm(model, (uint)i);
+                EngineStage* stage = Module1.GetStage(model, (uint)i);
                 stage->clearance = stage->measured_clearance;
                 for (int p = 0; p < stage->probes.count; p++)
                 {
@@ -210,13 +210,13 @@ internal static unsafe class Akl
     //
     private static bool* Selected(EngineModelManager* model, MoniturbineControl.EntityType type, int stageIndex, int index)
     {
-        EngineStage* stage = Module1.bfm(model, (uint)stageIndex);
+        EngineStage* stage = Module1.GetStage(model, (uint)stageIndex);
         switch (type)
         {
             case MoniturbineControl.EntityType.StageType:
                 return &stage->selected;
             case MoniturbineControl.EntityType.BladeType:
-                return &Module1.drc(stage, (uint)index)->selected;
+                return &Module1.BladeAt(stage, (uint)index)->selected;
             default:
                 return &((EngineProbe*)stage->probes.At((uint)index, sizeof(EngineProbe)))->selected;
         }
@@ -230,7 +230,7 @@ internal static unsafe class Akl
     {
         for (int i = 0; i < model->stages.v.count; i++)
         {
-            EngineStage* stage = Module1.bfm(model, (uint)i);
+            EngineStage* stage = Module1.GetStage(model, (uint)i);
             stage->selected = false;
             for (int p = 0; p < stage->probes.count; p++)
             {

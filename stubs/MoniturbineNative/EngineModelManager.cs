@@ -59,7 +59,7 @@ public unsafe struct EngineModelManager
     [FieldOffset(336)] internal NativeStageTable stages;
     [FieldOffset(664)] internal float shaft_diameter;
     [FieldOffset(668)] internal float shaft_length;
-    [FieldOffset(672)] internal rw shaft_offsets;
+    [FieldOffset(672)] internal NativeOffsetPair shaft_offsets;
     [FieldOffset(728)] internal NativeCountTable blade_counts;
     [FieldOffset(752)] internal NativeLocationTable blade_length;
     [FieldOffset(776)] internal NativeLocationTable blade_thickness;
@@ -152,7 +152,7 @@ internal struct NativeAngleTable { public NativeVector v; }
 internal struct NativeStageTable { public NativeVector v; }
 
 /// <summary>The shaft's X and Y offsets.</summary>
-internal unsafe struct rw { public fixed float v[2]; }
+internal unsafe struct NativeOffsetPair { public fixed float v[2]; }
 
 /// <summary>
 /// A stage: its values, its probes (EngineProbe) and its blades (EngineBlade). A clearance set

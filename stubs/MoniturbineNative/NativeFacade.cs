@@ -4,7 +4,7 @@
 
 internal static unsafe class NativeFacade
 {
-    private static EngineStage* Stage(EngineModelManager* model, int stageIndex) => Module1.bfm(model, (uint)stageIndex);
+    private static EngineStage* Stage(EngineModelManager* model, int stageIndex) => Module1.GetStage(model, (uint)stageIndex);
 
     private static EngineProbe* Probe(EngineModelManager* model, int stageIndex, int probeIndex) => (EngineProbe*)Stage(model, stageIndex)->probes.At((uint)probeIndex, sizeof(EngineProbe));
 

@@ -12,7 +12,7 @@ namespace std
     internal struct NativeRecordAlpha
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordAlpha* destination, NativeRecordAlpha* source) => Module1.bps(destination, source);
+        public static unsafe void AssignFrom(NativeRecordAlpha* destination, NativeRecordAlpha* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -24,7 +24,7 @@ namespace std
     internal struct NativeRecordBravo
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordBravo* destination, NativeRecordBravo* source) => Module1.bqm(destination, source);
+        public static unsafe void AssignFrom(NativeRecordBravo* destination, NativeRecordBravo* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -36,7 +36,7 @@ namespace std
     internal struct NativeRecordCharlie
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordCharlie* destination, NativeRecordCharlie* source) => Module1.bqv(destination, source);
+        public static unsafe void AssignFrom(NativeRecordCharlie* destination, NativeRecordCharlie* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -48,7 +48,7 @@ namespace std
     internal struct NativeRecordDelta
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordDelta* destination, NativeRecordDelta* source) => Module1.brl(destination, source);
+        public static unsafe void AssignFrom(NativeRecordDelta* destination, NativeRecordDelta* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -60,7 +60,7 @@ namespace std
     internal struct NativeRecordEcho
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordEcho* destination, NativeRecordEcho* source) => Module1.brr(destination, source);
+        public static unsafe void AssignFrom(NativeRecordEcho* destination, NativeRecordEcho* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -72,7 +72,7 @@ namespace std
     internal struct NativeRecordFoxtrot
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordFoxtrot* destination, NativeRecordFoxtrot* source) => Module1.bsf(destination, source);
+        public static unsafe void AssignFrom(NativeRecordFoxtrot* destination, NativeRecordFoxtrot* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -84,7 +84,7 @@ namespace std
     internal struct NativeRecordGolf
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordGolf* destination, NativeRecordGolf* source) => Module1.bsx(destination, source);
+        public static unsafe void AssignFrom(NativeRecordGolf* destination, NativeRecordGolf* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -96,7 +96,7 @@ namespace std
     internal struct NativeRecordHotel
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordHotel* destination, NativeRecordHotel* source) => Module1.btf(destination, source);
+        public static unsafe void AssignFrom(NativeRecordHotel* destination, NativeRecordHotel* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -108,7 +108,7 @@ namespace std
     internal struct NativeRecordIndia
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordIndia* destination, NativeRecordIndia* source) => Module1.btk(destination, source);
+        public static unsafe void AssignFrom(NativeRecordIndia* destination, NativeRecordIndia* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -120,7 +120,7 @@ namespace std
     internal struct NativeRecordJuliet
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordJuliet* destination, NativeRecordJuliet* source) => Module1.bts(destination, source);
+        public static unsafe void AssignFrom(NativeRecordJuliet* destination, NativeRecordJuliet* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -132,7 +132,7 @@ namespace std
     internal struct NativeRecordKilo
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordKilo* destination, NativeRecordKilo* source) => Module1.bty(destination, source);
+        public static unsafe void AssignFrom(NativeRecordKilo* destination, NativeRecordKilo* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -144,7 +144,7 @@ namespace std
     internal struct NativeRecordLima
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordLima* destination, NativeRecordLima* source) => Module1.bui(destination, source);
+        public static unsafe void AssignFrom(NativeRecordLima* destination, NativeRecordLima* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -156,7 +156,7 @@ namespace std
     internal struct NativeRecordMike
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordMike* destination, NativeRecordMike* source) => Module1.buo(destination, source);
+        public static unsafe void AssignFrom(NativeRecordMike* destination, NativeRecordMike* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -168,7 +168,7 @@ namespace std
     internal struct NativeRecordNovember
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordNovember* destination, NativeRecordNovember* source) => Module1.buw(destination, source);
+        public static unsafe void AssignFrom(NativeRecordNovember* destination, NativeRecordNovember* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -180,7 +180,7 @@ namespace std
     internal struct NativeRecordOscar
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordOscar* destination, NativeRecordOscar* source) => Module1.bvi(destination, source);
+        public static unsafe void AssignFrom(NativeRecordOscar* destination, NativeRecordOscar* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -192,7 +192,7 @@ namespace std
     internal struct NativeRecordPapa
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordPapa* destination, NativeRecordPapa* source) => Module1.bsd(destination, source);
+        public static unsafe void AssignFrom(NativeRecordPapa* destination, NativeRecordPapa* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -204,7 +204,7 @@ namespace std
     internal struct NativeRecordQuebec
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordQuebec* destination, NativeRecordQuebec* source) => Module1.bsm(destination, source);
+        public static unsafe void AssignFrom(NativeRecordQuebec* destination, NativeRecordQuebec* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -216,7 +216,7 @@ namespace std
     internal struct NativeRecordRomeo
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordRomeo* destination, NativeRecordRomeo* source) => Module1.cet(destination, source);
+        public static unsafe void AssignFrom(NativeRecordRomeo* destination, NativeRecordRomeo* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -231,14 +231,14 @@ namespace std
 internal struct NativeRecordSierra
 {
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe void AssignFrom(NativeRecordSierra* destination, NativeRecordSierra* source) => Module1.dog(destination, source);
+    public static unsafe void AssignFrom(NativeRecordSierra* destination, NativeRecordSierra* source) => Module1.Assign(destination, source);
 
     /// <summary>
     /// Releases the record's native state through the native routine. After this call the record
     /// must not be used again.
     /// </summary>
     [System.Runtime.CompilerServices.SpecialName]
-    public static unsafe void Destroy(NativeRecordSierra* record) => Module1.doh(record);
+    public static unsafe void Destroy(NativeRecordSierra* record) => Module1.Destroy(record);
 }
 
 namespace std
@@ -249,7 +249,7 @@ namespace std
     internal struct NativeRecordTango
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordTango* destination, NativeRecordTango* source) => Module1.dtr(destination, source);
+        public static unsafe void AssignFrom(NativeRecordTango* destination, NativeRecordTango* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -261,7 +261,7 @@ namespace std
     internal struct NativeRecordUniform
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public static unsafe void AssignFrom(NativeRecordUniform* destination, NativeRecordUniform* source) => Module1.dud(destination, source);
+        public static unsafe void AssignFrom(NativeRecordUniform* destination, NativeRecordUniform* source) => Module1.Assign(destination, source);
     }
 }
 
@@ -282,7 +282,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // The id comes from the native id table at offset 1104, which is indexed by
                 // bearing first and then by accelerometer.
-                long result = *Module1.bki(Module1.bkm((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
+                long result = *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
                 return result;
             }
         }
@@ -335,11 +335,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 throw new InvalidTurbineParameterException("Incorrect bearing number.");
             }
-            if (accelerometerIndex < 0 || accelerometerIndex >= *Module1.bls((NativeCountTable*)((byte*)engineModelManager + 1032), (uint)bearingIndex))
+            if (accelerometerIndex < 0 || accelerometerIndex >= *Module1.CountAt((NativeCountTable*)((byte*)engineModelManager + 1032), (uint)bearingIndex))
             {
                 throw new InvalidTurbineParameterException("Incorrect accelerometer number.");
             }
-            *Module1.bki(Module1.bkm((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex) = id;
+            *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex) = id;
         }
 
         public virtual unsafe float Angle
@@ -348,7 +348,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // Angles are stored in the native table at offset 1056, indexed per bearing and
                 // then per accelerometer.
-                float result = *Module1.bid(Module1.bjs((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
+                float result = *Module1.ValueAt(Module1.AngleRowAt((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
                 return result;
             }
             set
@@ -359,7 +359,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
                 {
                     throw new InvalidTurbineParameterException("Incorrect accelerometer angle.");
                 }
-                *Module1.bid(Module1.bjs((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex) = value;
+                *Module1.ValueAt(Module1.AngleRowAt((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex) = value;
             }
         }
 
@@ -398,7 +398,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // This reads the native count for this bearing, not the length of the managed
                 // list.
-                int result = *Module1.bls((NativeCountTable*)((byte*)m_engineModelManager + 1032), (uint)m_bearingIndex);
+                int result = *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 1032), (uint)m_bearingIndex);
                 return result;
             }
         }
@@ -424,14 +424,14 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
             num = num + 1;
             // This call resizes the native storage for this bearing to the given count.
-            Module1.bbq(m_engineModelManager, m_bearingIndex, num);
+            Module1.SetAccelerometerCount(m_engineModelManager, m_bearingIndex, num);
             this.List.Add(new MoniturbineAccelerometer(m_engineModelManager, m_bearingIndex, num - 1, accelerometer.Id));
         }
 
         public virtual unsafe void Clear()
         {
             // The native count for this bearing is set to zero before the managed list is emptied.
-            Module1.bbq(m_engineModelManager, m_bearingIndex,0);
+            Module1.SetAccelerometerCount(m_engineModelManager, m_bearingIndex,0);
             this.List.Clear();
         }
 
@@ -459,7 +459,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
                 return false;
             }
             num = num - 1;
-            Module1.bbq(m_engineModelManager, m_bearingIndex, num);
+            Module1.SetAccelerometerCount(m_engineModelManager, m_bearingIndex, num);
             bool result = this.List.Remove(accelerometer);
             return result;
         }
@@ -524,7 +524,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // The native storage is sized first because each accelerometer constructor checks its
             // index against this count. An empty array leaves the count at zero and the list
             // empty.
-            Module1.bbq(m_engineModelManager, m_bearingIndex, ids.GetLength(0));
+            Module1.SetAccelerometerCount(m_engineModelManager, m_bearingIndex, ids.GetLength(0));
             List.Clear();
 
             for (int i = 0; i < ids.GetLength(0); i++)
@@ -578,7 +578,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // Bearing ids are stored in the native table at offset 1008.
-                long result = *Module1.bki((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex);
+                long result = *Module1.IdAt((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex);
                 return result;
             }
         }
@@ -629,7 +629,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // The accelerometer collection is created after the check and repeats the same bearing
             // bound.
             m_accelerometers = new MoniturbineAccelerometerCollection(engineModelManager, bearingIndex);
-            *Module1.bki((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex) = id;
+            *Module1.IdAt((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex) = id;
         }
 
 		public virtual unsafe float Location
@@ -637,10 +637,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // Locations are stored in the native table at offset 960, one value per bearing.
-                float result = *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex);
+                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex);
                 return result;
             }
-            set => *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex) = value;
+            set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex) = value;
         }
 
         public virtual MoniturbineAccelerometerCollection Accelerometers
@@ -703,14 +703,14 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // A bearing can only be built on a slot that already exists, so the list gets one on
             // the new slot with the given bearing's id.
             *(int*)((byte*)m_engineModelManager + 956) = *(int*)((byte*)m_engineModelManager + 956) + 1;
-            Module1.bbm(m_engineModelManager);
+            Module1.ResizeBearingTables(m_engineModelManager);
             this.List.Add(new MoniturbineBearing(m_engineModelManager, *(int*)((byte*)m_engineModelManager + 956) - 1, bearing.Id));
         }
 
         public virtual unsafe void Clear()
         {
             *(int*)((byte*)m_engineModelManager + 956) = 0;
-            Module1.bbm(m_engineModelManager);
+            Module1.ResizeBearingTables(m_engineModelManager);
             this.List.Clear();
         }
 
@@ -736,7 +736,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
                 return false;
             }
             *(int*)((byte*)m_engineModelManager + 956) = *(int*)((byte*)m_engineModelManager + 956) - 1;
-            Module1.bbm(m_engineModelManager);
+            Module1.ResizeBearingTables(m_engineModelManager);
             bool result = this.List.Remove(bearing);
             return result;
         }
@@ -790,7 +790,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             MoniturbineBearing mtb = null;
             *(int*)((byte*)m_engineModelManager + 956) = ids.GetLength(0);
-            Module1.bbn(m_engineModelManager);
+            Module1.ResetBearingTables(m_engineModelManager);
             List.Clear();
 
             for (int i = 0; i < ids.GetLength(0); i++)
@@ -848,11 +848,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 throw new InvalidTurbineParameterException("Incorrect stage number.");
             }
-            if (probeIndex < 0 || probeIndex >= *Module1.bls((NativeCountTable*)((byte*)engineModelManager + 728), (uint)stageIndex))
+            if (probeIndex < 0 || probeIndex >= *Module1.CountAt((NativeCountTable*)((byte*)engineModelManager + 728), (uint)stageIndex))
             {
                 throw new InvalidTurbineParameterException("Incorrect blade number.");
             }
-            *Module1.bki(Module1.bkm((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex) = id;
+            *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex) = id;
         }
 
 		//
@@ -862,7 +862,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                long result = *Module1.bki(Module1.bkm((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex);
+                long result = *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex);
                 return result;
             }
         }
@@ -907,10 +907,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // The clearance is read through native calls on this stage's record, and it is set
                 // through a separate native setter.
-                float result = Module1.azw(Module1.drc(Module1.bfm(m_engineModelManager, (uint)m_stageIndex), (uint)m_bladeIndex));
+                float result = Module1.GetBladeClearance(Module1.BladeAt(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), (uint)m_bladeIndex));
                 return result;
             }
-            set => Module1.bcz(m_engineModelManager, m_stageIndex, m_bladeIndex, value);
+            set => Module1.SetBladeClearance(m_engineModelManager, m_stageIndex, m_bladeIndex, value);
         }
 		public unsafe MoniturbineReadout Readout
         {
@@ -1053,7 +1053,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                int result = *Module1.bls((NativeCountTable*)((byte*)m_engineModelManager + 728), (uint)m_stageIndex);
+                int result = *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 728), (uint)m_stageIndex);
                 return result;
             }
         }
@@ -1078,13 +1078,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // The native blade storage for the stage is resized before the item is appended. A
             // blade can only be built on a slot that already exists, so the list gets one on the
             // new slot with the given blade's id.
-            Module1.bbp(m_engineModelManager, m_stageIndex, num);
+            Module1.SetBladeCount(m_engineModelManager, m_stageIndex, num);
             List.Add(new MoniturbineBlade(m_engineModelManager, m_stageIndex, num - 1, stage.Id));
         }
 
         public virtual unsafe void Clear()
         {
-            Module1.bbp(m_engineModelManager, m_stageIndex, 0);
+            Module1.SetBladeCount(m_engineModelManager, m_stageIndex, 0);
             List.Clear();
         }
 
@@ -1112,7 +1112,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             }
             num = num - 1;
             // The native count is lowered by one before the managed removal.
-            Module1.bbp(m_engineModelManager, m_stageIndex, num);
+            Module1.SetBladeCount(m_engineModelManager, m_stageIndex, num);
             bool result = List.Remove(stage);
             return result;
         }
@@ -1156,40 +1156,40 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                float result = *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex);
+                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex);
                 return result;
             }
-            set => *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex) = value;
+            set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex) = value;
         }
 
         public unsafe float Length
         {
             get
             {
-                float result = *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex);
+                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex);
                 return result;
             }
-            set => *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex) = value;
+            set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex) = value;
         }
 
         public unsafe float Thickness
         {
             get
             {
-                float result = *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex);
+                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex);
                 return result;
             }
-            set => *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex) = value;
+            set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex) = value;
         }
 
         public unsafe float Width
         {
             get
             {
-                float result = *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex);
+                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex);
                 return result;
             }
-            set => *Module1.bid((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex) = value;
+            set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex) = value;
         }
 
 		/// <summary>
@@ -1199,7 +1199,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		public unsafe void Initialize(long[] ids)
         {
             MoniturbineBlade result = null;
-            Module1.bbp(m_engineModelManager, m_stageIndex, ids.GetLength(0));
+            Module1.SetBladeCount(m_engineModelManager, m_stageIndex, ids.GetLength(0));
             List.Clear();
 
             for (int i = 0; i < ids.GetLength(0); i++)
@@ -1277,7 +1277,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // The count comes from the native stage table at offset 336.
-                int result = (int)Module1.bpd(Module1.bkt((NativeStageTable*)((byte*)m_engineModelManager + 336), (uint)m_stageIndex));
+                int result = (int)Module1.CaseSectionCount(Module1.StageAt((NativeStageTable*)((byte*)m_engineModelManager + 336), (uint)m_stageIndex));
                 return result;
             }
         }
@@ -1292,11 +1292,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // Visibility is read and written on the same native stage record that the
                 // clearance reads use.
-                bool result = Module1.drd(Module1.bfm(m_engineModelManager, (uint)m_stageIndex));
+                bool result = Module1.GetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex));
                 return result;
             }
             [param: MarshalAs(UnmanagedType.@U1)]
-            set => Module1.dqj(Module1.bfm(m_engineModelManager, (uint)m_stageIndex), value);
+            set => Module1.SetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), value);
         }
 
 		//
