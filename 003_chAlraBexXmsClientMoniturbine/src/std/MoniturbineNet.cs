@@ -721,9 +721,9 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             return result;
         }
 
-        public virtual void CopyTo(MoniturbineBearing[] bearingArray, int bearingIndex)
+        public virtual void CopyTo(MoniturbineBearing[] bearingArray, int arrayIndex)
         {
-            this.List.CopyTo(bearingArray, bearingIndex);
+            this.List.CopyTo(bearingArray, arrayIndex);
         }
 
         [return: MarshalAs(UnmanagedType.@U1)]
@@ -837,18 +837,18 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 	    // Methods
 	    //
 		
-        public unsafe MoniturbineBlade(EngineModelManager* engineModelManager, int stageIndex, int probeIndex, long id)
+        public unsafe MoniturbineBlade(EngineModelManager* engineModelManager, int stageIndex, int bladeIndex, long id)
         {
             m_engineModelManager = engineModelManager;
             m_stageIndex = stageIndex;
-            m_bladeIndex = probeIndex;
+            m_bladeIndex = bladeIndex;
             // The stage count comes from a native call, and the blade count for each stage is kept
             // in the table at offset 728.
             if (stageIndex < 0 || stageIndex >= NativeFacade.stageArray_get_size(engineModelManager))
             {
                 throw new InvalidTurbineParameterException("Incorrect stage number.");
             }
-            if (probeIndex < 0 || probeIndex >= *Module1.CountAt((NativeCountTable*)((byte*)engineModelManager + 728), (uint)stageIndex))
+            if (bladeIndex < 0 || bladeIndex >= *Module1.CountAt((NativeCountTable*)((byte*)engineModelManager + 728), (uint)stageIndex))
             {
                 throw new InvalidTurbineParameterException("Incorrect blade number.");
             }
@@ -1071,7 +1071,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//
 		// Methods
 		//
-        public virtual unsafe void Add(MoniturbineBlade stage)
+        public virtual unsafe void Add(MoniturbineBlade blade)
         {
             int num = this.Count;
             num = num + 1;
@@ -1079,7 +1079,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             // blade can only be built on a slot that already exists, so the list gets one on the
             // new slot with the given blade's id.
             Module1.SetBladeCount(m_engineModelManager, m_stageIndex, num);
-            List.Add(new MoniturbineBlade(m_engineModelManager, m_stageIndex, num - 1, stage.Id));
+            List.Add(new MoniturbineBlade(m_engineModelManager, m_stageIndex, num - 1, blade.Id));
         }
 
         public virtual unsafe void Clear()
@@ -1089,31 +1089,31 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         }
 
         [return: MarshalAs(UnmanagedType.@U1)]
-        public virtual bool Contains(MoniturbineBlade stage)
+        public virtual bool Contains(MoniturbineBlade blade)
         {
-            bool result = List.Contains(stage);
+            bool result = List.Contains(blade);
             return result;
         }
 
-        public virtual void CopyTo(MoniturbineBlade[] stageArray, int arrayIndex)
+        public virtual void CopyTo(MoniturbineBlade[] bladeArray, int arrayIndex)
         {
-            List.CopyTo(stageArray, arrayIndex);
+            List.CopyTo(bladeArray, arrayIndex);
         }
 
         [return: MarshalAs(UnmanagedType.@U1)]
-        public virtual unsafe bool Remove(MoniturbineBlade stage)
+        public virtual unsafe bool Remove(MoniturbineBlade blade)
         {
             int num = Count;
             // Only the last blade is removed, since the native count shrinks at its end and every
             // blade keeps its slot; any other one leaves both sides as they were.
-            if (num == 0 || List[num - 1] != stage)
+            if (num == 0 || List[num - 1] != blade)
             {
                 return false;
             }
             num = num - 1;
             // The native count is lowered by one before the managed removal.
             Module1.SetBladeCount(m_engineModelManager, m_stageIndex, num);
-            bool result = List.Remove(stage);
+            bool result = List.Remove(blade);
             return result;
         }
 
