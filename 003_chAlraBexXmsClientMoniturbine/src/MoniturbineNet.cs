@@ -282,8 +282,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // The id comes from the native id table at offset 1104, which is indexed by
                 // bearing first and then by accelerometer.
-                long result = *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
-                return result;
+                return *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 1104), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
             }
         }
 
@@ -291,8 +290,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineItemType result = MoniturbineItemType.@Accelerometer;
-                return result;
+                return MoniturbineItemType.@Accelerometer;
             }
         }
 
@@ -300,8 +298,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                object result = m_tag;
-                return result;
+                return m_tag;
             }
             set => m_tag = value;
         }
@@ -311,8 +308,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
             [param: MarshalAs(UnmanagedType.@U1)]
             set
@@ -348,8 +344,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // Angles are stored in the native table at offset 1056, indexed per bearing and
                 // then per accelerometer.
-                float result = *Module1.ValueAt(Module1.AngleRowAt((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
-                return result;
+                return *Module1.ValueAt(Module1.AngleRowAt((NativeAngleTable*)((byte*)m_engineModelManager + 1056), (uint)m_bearingIndex), (uint)m_accelerometerIndex);
             }
             set
             {
@@ -384,8 +379,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         //
         public IEnumerator<MoniturbineAccelerometer> GetEnumerator()
         {
-            IEnumerator<MoniturbineAccelerometer> result = this.List.GetEnumerator();
-            return result;
+            return this.List.GetEnumerator();
         }
 
 		//
@@ -398,8 +392,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // This reads the native count for this bearing, not the length of the managed
                 // list.
-                int result = *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 1032), (uint)m_bearingIndex);
-                return result;
+                return *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 1032), (uint)m_bearingIndex);
             }
         }
 
@@ -408,8 +401,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
         }
 
@@ -438,8 +430,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         [return: MarshalAs(UnmanagedType.@U1)]
         public virtual bool Contains(MoniturbineAccelerometer accelerometer)
         {
-            bool result = this.List.Contains(accelerometer);
-            return result;
+            return this.List.Contains(accelerometer);
         }
 
         public virtual void CopyTo(MoniturbineAccelerometer[] accelerometerArray, int arrayIndex)
@@ -460,8 +451,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             }
             num = num - 1;
             Module1.SetAccelerometerCount(m_engineModelManager, m_bearingIndex, num);
-            bool result = this.List.Remove(accelerometer);
-            return result;
+            return this.List.Remove(accelerometer);
         }
 
         /// <summary>
@@ -496,8 +486,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineAccelerometer result = this.List[i];
-                return result;
+                return this.List[i];
             }
         }
 
@@ -542,8 +531,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                IList<MoniturbineAccelerometer> result = m_list;
-                return result;
+                return m_list;
             }
         }
 
@@ -552,8 +540,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            System.Collections.IEnumerator result = this.GetEnumerator();
-            return result;
+            return this.GetEnumerator();
         }
 
 		//
@@ -578,8 +565,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // Bearing ids are stored in the native table at offset 1008.
-                long result = *Module1.IdAt((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex);
-                return result;
+                return *Module1.IdAt((NativeBearingIdTable*)((byte*)m_engineModelManager + 1008), (uint)m_bearingIndex);
             }
         }
 
@@ -587,8 +573,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineItemType result = MoniturbineItemType.@Bearing;
-                return result;
+                return MoniturbineItemType.@Bearing;
             }
         }
 
@@ -596,8 +581,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                object result = m_tag;
-                return result;
+                return m_tag;
             }
             set => m_tag = value;
         }
@@ -607,8 +591,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
             [param: MarshalAs(UnmanagedType.@U1)]
             set
@@ -637,8 +620,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // Locations are stored in the native table at offset 960, one value per bearing.
-                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex);
-                return result;
+                return *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex);
             }
             set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 960), (uint)m_bearingIndex) = value;
         }
@@ -647,8 +629,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineAccelerometerCollection result = m_accelerometers;
-                return result;
+                return m_accelerometers;
             }
         }
 
@@ -672,8 +653,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         //
         public IEnumerator<MoniturbineBearing> GetEnumerator()
         {
-            IEnumerator<MoniturbineBearing> result = this.List.GetEnumerator();
-            return result;
+            return this.List.GetEnumerator();
         }
 
 		//
@@ -683,8 +663,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                int result = *(int*)((byte*)m_engineModelManager + 956);
-                return result;
+                return *(int*)((byte*)m_engineModelManager + 956);
             }
         }
 
@@ -693,8 +672,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
         }
 
@@ -717,8 +695,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         [return: MarshalAs(UnmanagedType.@U1)]
         public virtual bool Contains(MoniturbineBearing bearing)
         {
-            bool result = this.List.Contains(bearing);
-            return result;
+            return this.List.Contains(bearing);
         }
 
         public virtual void CopyTo(MoniturbineBearing[] bearingArray, int arrayIndex)
@@ -737,8 +714,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             }
             *(int*)((byte*)m_engineModelManager + 956) = *(int*)((byte*)m_engineModelManager + 956) - 1;
             Module1.ResizeBearingTables(m_engineModelManager);
-            bool result = this.List.Remove(bearing);
-            return result;
+            return this.List.Remove(bearing);
         }
 
 		//
@@ -777,8 +753,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineBearing result = this.List[i];
-                return result;
+                return this.List[i];
             }
         }
 
@@ -812,8 +787,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                IList<MoniturbineBearing> result = m_list;
-                return result;
+                return m_list;
             }
         }
 
@@ -822,8 +796,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            System.Collections.IEnumerator result = this.GetEnumerator();
-            return result;
+            return this.GetEnumerator();
         }
     }
 
@@ -862,8 +835,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                long result = *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex);
-                return result;
+                return *Module1.IdAt(Module1.IdRowAt((NativeIdTable*)((byte*)m_engineModelManager + 236), (uint)m_stageIndex), (uint)m_bladeIndex);
             }
         }
 
@@ -871,8 +843,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineItemType result = MoniturbineItemType.@Blade;
-                return result;
+                return MoniturbineItemType.@Blade;
             }
         }
 
@@ -880,8 +851,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                object result = m_tag;
-                return result;
+                return m_tag;
             }
             set => m_tag = value;
         }
@@ -894,8 +864,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex);
-                return result;
+                return Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex);
             }
             [param: MarshalAs(UnmanagedType.@U1)]
             set => Akl.engine_set_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex, value);
@@ -907,8 +876,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // The clearance is read through native calls on this stage's record, and it is set
                 // through a separate native setter.
-                float result = Module1.GetBladeClearance(Module1.BladeAt(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), (uint)m_bladeIndex));
-                return result;
+                return Module1.GetBladeClearance(Module1.BladeAt(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), (uint)m_bladeIndex));
             }
             set => Module1.SetBladeClearance(m_engineModelManager, m_stageIndex, m_bladeIndex, value);
         }
@@ -918,8 +886,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // A new readout object is created on every access, so a Tag set on one readout is
                 // not seen on the next access.
-                MoniturbineReadout result = new MoniturbineReadout(m_engineModelManager, this.Id);
-                return result;
+                return new MoniturbineReadout(m_engineModelManager, this.Id);
             }
         }
 
@@ -985,8 +952,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                long result = m_id;
-                return result;
+                return m_id;
             }
         }
 
@@ -995,8 +961,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
             [param: MarshalAs(UnmanagedType.@U1)]
             set
@@ -1008,8 +973,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineItemType result = MoniturbineItemType.@Readout;
-                return result;
+                return MoniturbineItemType.@Readout;
             }
         }
 
@@ -1017,8 +981,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                object result = m_tag;
-                return result;
+                return m_tag;
             }
             set => m_tag = value;
         }
@@ -1042,8 +1005,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//
         public IEnumerator<MoniturbineBlade> GetEnumerator()
         {
-            IEnumerator<MoniturbineBlade> results = List.GetEnumerator();
-            return results;
+            return List.GetEnumerator();
         }
 
 		//
@@ -1053,8 +1015,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                int result = *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 728), (uint)m_stageIndex);
-                return result;
+                return *Module1.CountAt((NativeCountTable*)((byte*)m_engineModelManager + 728), (uint)m_stageIndex);
             }
         }
 
@@ -1063,8 +1024,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.@U1)]
             get
             {
-                bool result = false;
-                return result;
+                return false;
             }
         }
 
@@ -1091,8 +1051,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         [return: MarshalAs(UnmanagedType.@U1)]
         public virtual bool Contains(MoniturbineBlade blade)
         {
-            bool result = List.Contains(blade);
-            return result;
+            return List.Contains(blade);
         }
 
         public virtual void CopyTo(MoniturbineBlade[] bladeArray, int arrayIndex)
@@ -1113,8 +1072,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             num = num - 1;
             // The native count is lowered by one before the managed removal.
             Module1.SetBladeCount(m_engineModelManager, m_stageIndex, num);
-            bool result = List.Remove(blade);
-            return result;
+            return List.Remove(blade);
         }
 
         //
@@ -1144,8 +1102,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                MoniturbineBlade result = List[i];
-                return result;
+                return List[i];
             }
         }
 
@@ -1156,8 +1113,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex);
-                return result;
+                return *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex);
             }
             set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 824), (uint)m_stageIndex) = value;
         }
@@ -1166,8 +1122,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex);
-                return result;
+                return *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex);
             }
             set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 752), (uint)m_stageIndex) = value;
         }
@@ -1176,8 +1131,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex);
-                return result;
+                return *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex);
             }
             set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 776), (uint)m_stageIndex) = value;
         }
@@ -1186,8 +1140,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                float result = *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex);
-                return result;
+                return *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex);
             }
             set => *Module1.ValueAt((NativeLocationTable*)((byte*)m_engineModelManager + 800), (uint)m_stageIndex) = value;
         }
@@ -1229,8 +1182,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                IList<MoniturbineBlade> result = m_list;
-                return result;
+                return m_list;
             }
         }
 
@@ -1239,8 +1191,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//		
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            System.Collections.IEnumerator result = this.GetEnumerator();
-            return result;
+            return this.GetEnumerator();
         }
 
 		//
@@ -1277,8 +1228,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             get
             {
                 // The count comes from the native stage table at offset 336.
-                int result = (int)Module1.CaseSectionCount(Module1.StageAt((NativeStageTable*)((byte*)m_engineModelManager + 336), (uint)m_stageIndex));
-                return result;
+                return (int)Module1.CaseSectionCount(Module1.StageAt((NativeStageTable*)((byte*)m_engineModelManager + 336), (uint)m_stageIndex));
             }
         }
 
@@ -1292,8 +1242,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 // Visibility is read and written on the same native stage record that the
                 // clearance reads use.
-                bool result = Module1.GetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex));
-                return result;
+                return Module1.GetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex));
             }
             [param: MarshalAs(UnmanagedType.@U1)]
             set => Module1.SetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), value);

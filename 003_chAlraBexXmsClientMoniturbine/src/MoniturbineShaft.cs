@@ -18,9 +18,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// The identifier is held as a 32-bit integer at byte offset 260 of the manager, so
 				// the getter widens it to Int64.
-				Int64 num = *((Int32*)checked((IntPtr)this.m_engineModelManager + 260));
-				Int64 result = num;
-				return result;
+				return *((Int32*)checked((IntPtr)this.m_engineModelManager + 260));
 			}
 			// The cast to Int32 is unchecked, so values outside the Int32 range are stored
 			// wrapped; for example, 4294967297 reads back as 1.
@@ -34,8 +32,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				MoniturbineItemType result = MoniturbineItemType.Shaft;
-				return result;
+				return MoniturbineItemType.Shaft;
 			}
 		}
 
@@ -43,8 +40,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				object result = this.m_tag;
-				return result;
+				return this.m_tag;
 			}
 			set
 			{
@@ -56,8 +52,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				bool result = false;
-				return result;
+				return false;
 			}
 			set
 			{
@@ -70,9 +65,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// Diameter and length are adjacent floats at byte offsets 664 and 668. Each
 				// accessor reads and writes the native store directly.
-				float num = *((float*)checked((IntPtr)this.m_engineModelManager + 664));
-				float result = num;
-				return result;
+				return *((float*)checked((IntPtr)this.m_engineModelManager + 664));
 			}
 			set
 			{
@@ -84,9 +77,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				float num = *((float*)checked((IntPtr)this.m_engineModelManager + 668));
-				float result = num;
-				return result;
+				return *((float*)checked((IntPtr)this.m_engineModelManager + 668));
 			}
 			set
 			{
@@ -100,9 +91,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// X and Y offsets share the block at byte offset 672. Index 0 selects X and index
 				// 1 selects Y, so swapping them exchanges the axes.
-				float num = *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0);
-				float result = num;
-				return result;
+				return *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0);
 			}
 			set
 			{
@@ -114,9 +103,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				float num = *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1);
-				float result = num;
-				return result;
+				return *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1);
 			}
 			set
 			{
@@ -128,8 +115,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				MoniturbineStageCollection result = this.m_stages;
-				return result;
+				return this.m_stages;
 			}
 		}
 
@@ -137,8 +123,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				MoniturbineBearingCollection result = this.m_bearings;
-				return result;
+				return this.m_bearings;
 			}
 		}
 
