@@ -41,22 +41,22 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 				this.shaft.Dispose();
 				this.shaft = null;
 			}
-			if ((IntPtr)this.engineModelManager != IntPtr.Zero)
+			if (this.engineModelManager != null)
 			{
 				Akl.engine_destroy(this.engineModelManager);
 				this.engineModelManager = null;
 			}
-			if ((IntPtr)this.labelMoveTool != IntPtr.Zero)
+			if (this.labelMoveTool != null)
 			{
 				Akl.akl_free_label_move_tool(this.labelMoveTool);
 				this.labelMoveTool = null;
 			}
-			if ((IntPtr)this.renderView != IntPtr.Zero)
+			if (this.renderView != null)
 			{
 				Akl.rcFreeView(this.renderView);
 				this.renderView = null;
 			}
-			if ((IntPtr)this.document != IntPtr.Zero)
+			if (this.document != null)
 			{
 				Akl.akl_free_document(this.document);
 				this.document = null;

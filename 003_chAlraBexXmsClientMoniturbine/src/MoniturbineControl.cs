@@ -889,7 +889,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			base.OnResize(e);
 			// A resize can arrive before the native view exists, so it is checked for null first.
-			if ((IntPtr)this.renderView != IntPtr.Zero)
+			if (this.renderView != null)
 			{
 				// A zero width or height, as when minimized, is not passed on to the native view
 				// size.
@@ -910,7 +910,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
 			base.OnPaint(e);
 
-			if ((IntPtr)this.renderView == IntPtr.Zero)
+			if (this.renderView == null)
 			{
 				return;
 			}

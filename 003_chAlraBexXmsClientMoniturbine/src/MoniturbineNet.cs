@@ -290,7 +290,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                return MoniturbineItemType.@Accelerometer;
+                return MoniturbineItemType.Accelerometer;
             }
         }
 
@@ -305,12 +305,12 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool Selected
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
             }
-            [param: MarshalAs(UnmanagedType.@U1)]
+            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
             }
@@ -398,7 +398,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool IsReadOnly
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
@@ -427,7 +427,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.Clear();
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool Contains(MoniturbineAccelerometer accelerometer)
         {
             return this.List.Contains(accelerometer);
@@ -438,7 +438,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.CopyTo(accelerometerArray, arrayIndex);
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual unsafe bool Remove(MoniturbineAccelerometer accelerometer)
         {
             // Only the last accelerometer is removed, since the native count shrinks at its end
@@ -573,7 +573,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                return MoniturbineItemType.@Bearing;
+                return MoniturbineItemType.Bearing;
             }
         }
 
@@ -588,12 +588,12 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool Selected
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
             }
-            [param: MarshalAs(UnmanagedType.@U1)]
+            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
             }
@@ -669,7 +669,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool IsReadOnly
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
@@ -692,7 +692,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.Clear();
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool Contains(MoniturbineBearing bearing)
         {
             return this.List.Contains(bearing);
@@ -703,7 +703,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.CopyTo(bearingArray, arrayIndex);
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual unsafe bool Remove(MoniturbineBearing bearing)
         {
             // Only the last bearing is removed, since the native count shrinks at its end and
@@ -843,7 +843,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                return MoniturbineItemType.@Blade;
+                return MoniturbineItemType.Blade;
             }
         }
 
@@ -861,13 +861,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         /// </summary>
         public virtual unsafe bool Selected
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
-                return Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex);
+                return Akl.engine_get_selected(m_engineModelManager, MoniturbineControl.EntityType.BladeType, m_stageIndex, m_bladeIndex);
             }
-            [param: MarshalAs(UnmanagedType.@U1)]
-            set => Akl.engine_set_selected(m_engineModelManager, MoniturbineControl.EntityType.@BladeType, m_stageIndex, m_bladeIndex, value);
+            [param: MarshalAs(UnmanagedType.U1)]
+            set => Akl.engine_set_selected(m_engineModelManager, MoniturbineControl.EntityType.BladeType, m_stageIndex, m_bladeIndex, value);
         }
 
         public unsafe float Clearance
@@ -958,12 +958,12 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool Selected
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
             }
-            [param: MarshalAs(UnmanagedType.@U1)]
+            [param: MarshalAs(UnmanagedType.U1)]
             set
             {
             }
@@ -973,7 +973,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         {
             get
             {
-                return MoniturbineItemType.@Readout;
+                return MoniturbineItemType.Readout;
             }
         }
 
@@ -1021,7 +1021,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 
         public virtual bool IsReadOnly
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 return false;
@@ -1048,7 +1048,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             List.Clear();
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual bool Contains(MoniturbineBlade blade)
         {
             return List.Contains(blade);
@@ -1059,7 +1059,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             List.CopyTo(bladeArray, arrayIndex);
         }
 
-        [return: MarshalAs(UnmanagedType.@U1)]
+        [return: MarshalAs(UnmanagedType.U1)]
         public virtual unsafe bool Remove(MoniturbineBlade blade)
         {
             int num = Count;
@@ -1237,14 +1237,14 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		//
         public unsafe bool Visible
         {
-            [return: MarshalAs(UnmanagedType.@U1)]
+            [return: MarshalAs(UnmanagedType.U1)]
             get
             {
                 // Visibility is read and written on the same native stage record that the
                 // clearance reads use.
                 return Module1.GetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex));
             }
-            [param: MarshalAs(UnmanagedType.@U1)]
+            [param: MarshalAs(UnmanagedType.U1)]
             set => Module1.SetCaseVisible(Module1.GetStage(m_engineModelManager, (uint)m_stageIndex), value);
         }
 

@@ -145,7 +145,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             }
             set
             {
-                NativeFacade.isUpToDateEnableArray_get_item(m_engineModelManager, m_stageIndex, m_probeIndex) = value ? (Int32)1 : (Int32)0;
+                NativeFacade.isUpToDateEnableArray_get_item(m_engineModelManager, m_stageIndex, m_probeIndex) = value ? 1 : 0;
             }
 		}
         #endregion

@@ -22,7 +22,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
             get
             {
-                int count = (int)NativeFacade.probeArray_get_size(m_engineModelManager, m_stageIndex);
+                int count = NativeFacade.probeArray_get_size(m_engineModelManager, m_stageIndex);
                 return count;
             }
 		}
@@ -127,7 +127,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.Clear();
             for (int i = 0; i < ids.GetLength(0); i++)
             {
-                MoniturbineProbe probe = new MoniturbineProbe(m_engineModelManager, (Int32)m_stageIndex, (Int32)i, ids[i]);
+                MoniturbineProbe probe = new MoniturbineProbe(m_engineModelManager, m_stageIndex, i, ids[i]);
                 this.List.Add(probe);
             }
         }

@@ -18,13 +18,13 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// The identifier is held as a 32-bit integer at byte offset 260 of the manager, so
 				// the getter widens it to Int64.
-				return *((Int32*)checked((IntPtr)this.m_engineModelManager + 260));
+				return *((Int32*)((byte*)this.m_engineModelManager + 260));
 			}
 			// The cast to Int32 is unchecked, so values outside the Int32 range are stored
 			// wrapped; for example, 4294967297 reads back as 1.
 			set
 			{
-				*((Int32*)checked((IntPtr)this.m_engineModelManager + 260)) = (Int32)value;
+				*((Int32*)((byte*)this.m_engineModelManager + 260)) = (Int32)value;
 			}
 		}
 
@@ -65,11 +65,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// Diameter and length are adjacent floats at byte offsets 664 and 668. Each
 				// accessor reads and writes the native store directly.
-				return *((float*)checked((IntPtr)this.m_engineModelManager + 664));
+				return *((float*)((byte*)this.m_engineModelManager + 664));
 			}
 			set
 			{
-				*((float*)checked((IntPtr)this.m_engineModelManager + 664)) = value;
+				*((float*)((byte*)this.m_engineModelManager + 664)) = value;
 			}
 		}
 
@@ -77,11 +77,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				return *((float*)checked((IntPtr)this.m_engineModelManager + 668));
+				return *((float*)((byte*)this.m_engineModelManager + 668));
 			}
 			set
 			{
-				*((float*)checked((IntPtr)this.m_engineModelManager + 668)) = value;
+				*((float*)((byte*)this.m_engineModelManager + 668)) = value;
 			}
 		}
 
@@ -91,11 +91,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 			{
 				// X and Y offsets share the block at byte offset 672. Index 0 selects X and index
 				// 1 selects Y, so swapping them exchanges the axes.
-				return *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0);
+				return *Module1.OffsetAt((NativeOffsetPair*)((byte*)this.m_engineModelManager + 672), 0);
 			}
 			set
 			{
-				*Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 0) = value;
+				*Module1.OffsetAt((NativeOffsetPair*)((byte*)this.m_engineModelManager + 672), 0) = value;
 			}
 		}
 
@@ -103,11 +103,11 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
 			get
 			{
-				return *Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1);
+				return *Module1.OffsetAt((NativeOffsetPair*)((byte*)this.m_engineModelManager + 672), 1);
 			}
 			set
 			{
-				*Module1.OffsetAt((NativeOffsetPair*)checked((IntPtr)this.m_engineModelManager + 672), 1) = value;
+				*Module1.OffsetAt((NativeOffsetPair*)((byte*)this.m_engineModelManager + 672), 1) = value;
 			}
 		}
 

@@ -47,7 +47,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
 		{
             get
             {
-                int count = (int)NativeFacade.stageArray_get_size(m_engineModelManager);
+                int count = NativeFacade.stageArray_get_size(m_engineModelManager);
                 
                 return count;
             }
@@ -127,7 +127,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             this.List.Clear();
             for (int i = 0; i < ids.GetLength(0); i++)
             {
-                MoniturbineStage stage = new MoniturbineStage(m_engineModelManager, (Int32)i, ids[i]);
+                MoniturbineStage stage = new MoniturbineStage(m_engineModelManager, i, ids[i]);
                 this.List.Add(stage);
             }
         }
