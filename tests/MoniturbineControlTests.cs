@@ -9,7 +9,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Part 003's control in a form (J8), its settings (J9) and mouse (J10), created as the example
+    /// Part 003's control in a form, its settings and mouse, created as the example
     /// creates it. Runs under xvfb-run.
     /// </summary>
     [Collection("Moniturbine")]

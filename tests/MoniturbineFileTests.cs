@@ -8,7 +8,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Part 003's configuration and control state files (J4, J5).
+    /// Part 003's configuration and control state files.
     /// </summary>
     public class MoniturbineFileTests : IDisposable
     {

@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// Part 003's turbine description and selection (J6, J7), through the shaft of a control as
+    /// Part 003's turbine description and selection, through the shaft of a control as
     /// the example creates it. The control needs a display: the tests run under xvfb-run.
     /// </summary>
     [Collection("Moniturbine")]
