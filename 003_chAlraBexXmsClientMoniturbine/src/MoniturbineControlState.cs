@@ -450,12 +450,10 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         /// </summary>
         public void Save(string fileName)
         {
-            XmlDocument xmlDocument = null;
-            XmlElement documentElement = null;
-            xmlDocument = new XmlDocument();
+            XmlDocument xmlDocument = new XmlDocument();
             // The literal gives an empty root element that the overload taking a node then fills.
             xmlDocument.LoadXml("<MoniturbineControlState></MoniturbineControlState>");
-            documentElement = xmlDocument.DocumentElement;
+            XmlElement documentElement = xmlDocument.DocumentElement;
             Save(xmlDocument, documentElement);
             xmlDocument.Save(fileName);
         }
@@ -855,9 +853,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
         /// </summary>
         public void Load(string fileName)
         {
-            XmlDocument xmlDocument = null;
-            XmlElement documentElement = null;
-            xmlDocument = new XmlDocument();
+            XmlDocument xmlDocument = new XmlDocument();
             // With no resolver, the loader does not fetch external DTDs or entities that the file
             // refers to.
             xmlDocument.XmlResolver = null;
@@ -865,7 +861,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             {
                 xmlDocument.Load(reader);
             }
-            documentElement = xmlDocument.DocumentElement;
+            XmlElement documentElement = xmlDocument.DocumentElement;
             Load(xmlDocument, documentElement);
         }
 
@@ -973,8 +969,7 @@ namespace ch.AlraBex.Xms.Client.Moniturbine
             [return: MarshalAs(UnmanagedType.U1)]
             public bool GetVisible()
             {
-                bool flag = visible;
-                return flag;
+                return visible;
             }
 
             // Add this method to set a visibility state back to what it currently is
