@@ -146,7 +146,7 @@ namespace Tests
         public void ItemArrayGrowsFindsRemovesAndRemoveAllEmptiesIt()
         {
             CMyDataServer* server = ModuleBCore.Start("Tests.Array");
-            ATL.dq* array = (ATL.dq*)ModuleBCore.At(server, 164);
+            ATL.CDeviceItemAtlArray* array = (ATL.CDeviceItemAtlArray*)ModuleBCore.At(server, 164);
             CSASBranch* branch = Module1.AddBranch(Module1.GetRootBranch(server), ModuleBCore.Wide("Array"));
             CMyDeviceItem* first = ModuleBCore.CreateItem(server, branch, "First", 1401, 1);
             CMyDeviceItem* second = ModuleBCore.CreateItem(server, branch, "Second", 1402, 1);
@@ -155,15 +155,15 @@ namespace Tests
             Assert.Equal(4, *ModuleBCore.At(array, 8));
             int slot = (int)second;
             Assert.Equal(1, Module1.FindDeviceItem(array, (CMyDeviceItem**)&slot));
-            Assert.Equal(0, Module1.RemoveDeviceItem((dp*)array, (CMyDeviceItem**)&slot));
+            Assert.Equal(0, Module1.RemoveDeviceItem((CDeviceItemArray*)array, (CMyDeviceItem**)&slot));
             Assert.Equal(2, Module1.GetDeviceItemCount(array));
             Assert.Equal((int)third, *(int*)Module1.GetDeviceItemAt(array, 1));
             Assert.Equal(-1, Module1.FindDeviceItem(array, (CMyDeviceItem**)&slot));
             // An item that is not in the array is no error.
-            Assert.Equal(0, Module1.RemoveDeviceItem((dp*)array, (CMyDeviceItem**)&slot));
+            Assert.Equal(0, Module1.RemoveDeviceItem((CDeviceItemArray*)array, (CMyDeviceItem**)&slot));
             Assert.Equal(0, Module1.RemoveAllItems(server));
             Assert.Equal(0, Module1.GetDeviceItemCount(array));
-            Assert.True(Module1.IsBranchMapEmpty((ATL.dv*)ModuleBCore.At(Module1.GetRootBranch(server), 8)));
+            Assert.True(Module1.IsBranchMapEmpty((ATL.CBranchMap*)ModuleBCore.At(Module1.GetRootBranch(server), 8)));
             Module1.OnStopServer();
         }
 
@@ -247,7 +247,7 @@ namespace Tests
         {
             CMyDataServer* server = ModuleBCore.Start("Tests.Map");
             CSASBranch* root = Module1.GetRootBranch(server);
-            ATL.dv* map = (ATL.dv*)ModuleBCore.At(root, 8);
+            ATL.CBranchMap* map = (ATL.CBranchMap*)ModuleBCore.At(root, 8);
             Assert.Equal(38, *ModuleBCore.At(map, 24));
             Assert.Equal(0, *ModuleBCore.At(map, 28));
             for (int index = 0; index < 39; index++)
@@ -299,7 +299,7 @@ namespace Tests
             Module1.ConstructString(&other, &text);
             Module1.ConstructString(&empty);
             Assert.Equal(0, Module1.CompareString(&text, &other));
-            Assert.Equal(5u, Module1.ayx(&text));
+            Assert.Equal(5u, Module1.GetLength(&text));
             Module1.AppendString(&text, &text);
             Assert.Equal("abcababcab", Text(&text));
             Assert.Equal("abcab", Text(&other));
@@ -341,18 +341,18 @@ namespace Tests
 
             // A literal is matched at the start, past leading whitespace, ignoring case when asked.
             Module1.InitText(&token, COpcText.Type.Literal);
-            Module1.azb((COpcString*)((byte*)&token + 20), ModuleBCore.Wide("READ"));
+            Module1.SetString((COpcString*)((byte*)&token + 20), ModuleBCore.Wide("READ"));
             Assert.False(Module1.GetNextToken(&reader, &token));
             *((byte*)&token + 26) = 1;
             Assert.True(Module1.GetNextToken(&reader, &token));
             Assert.Equal("Read", Text(Module1.AsString(&token)));
             Assert.Equal(5u, Module1.GetEnd(&token));
-            Module1.azb((COpcString*)((byte*)&token + 20), ModuleBCore.Wide("x"));
+            Module1.SetString((COpcString*)((byte*)&token + 20), ModuleBCore.Wide("x"));
             Assert.False(Module1.GetNextToken(&reader, &token));
 
             // A delimited read stops before the delimiter and keeps it.
             Module1.InitText(&token, COpcText.Type.Delimited);
-            Module1.azb((COpcString*)((byte*)&token + 32), ModuleBCore.Wide(","));
+            Module1.SetString((COpcString*)((byte*)&token + 32), ModuleBCore.Wide(","));
             Module1.SetStart(&token, 7);
             Assert.True(Module1.GetNextToken(&reader, &token));
             Assert.Equal("x", Text(Module1.AsString(&token)));

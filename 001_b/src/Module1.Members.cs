@@ -55,26 +55,26 @@ namespace b {
         internal static __enative_startup_state __native_startup_state;
 
         /// <summary>
-        /// awh: the per-process stage ran. awj: the native stage ran. awn: this module started the C
-        /// runtime, so it also closes it. awk: the number of modules started.
+        /// Whether the per-process stage and the native stage ran, whether this module started the C
+        /// runtime, so it also closes it, and the number of modules started.
         /// </summary>
-        internal static bool awh;
+        internal static bool perProcessInitialized;
 
-        internal static bool awj;
+        internal static bool nativeInitialized;
 
-        internal static bool awn;
+        internal static bool startedRuntime;
 
-        internal static int awk;
+        internal static int moduleCount;
 
         /// <summary>
         /// The process exit list: its size in entries, and its begin and end. Both are stored
         /// encoded, so they are kept as plain pointers and decoded before use.
         /// </summary>
-        internal static uint awr;
+        internal static uint __exit_list_size;
 
-        internal static unsafe void* aws;
+        internal static unsafe void* __onexitbegin;
 
-        internal static unsafe void* awt;
+        internal static unsafe void* __onexitend;
 
         #region COpcString, COpcText and COpcTextReader
 
@@ -82,7 +82,7 @@ namespace b {
         /// Releases the string's hold on its buffer. The last holder frees the buffer with its ANSI
         /// copy and its text. The string is empty afterwards.
         /// </summary>
-        internal static unsafe void aza(COpcString* str) {
+        internal static unsafe void ReleaseBuffer(COpcString* str) {
             COpcString.TStrBuf* buffer = (COpcString.TStrBuf*)(*((int*)str));
             if (buffer == null) {
                 return;
@@ -99,28 +99,28 @@ namespace b {
         /// Sets the string to a copy of the text. Null or empty text makes it empty. The copy is made
         /// before the old buffer is released, so the text may come from that buffer.
         /// </summary>
-        internal static unsafe void azb(COpcString* str, char* wszStr) {
+        internal static unsafe void SetString(COpcString* str, char* wszStr) {
             uint length = (wszStr != null) ? Module1.wcslen(wszStr) : 0;
             COpcString.TStrBuf* buffer = Module1.AllocBuffer(length);
             if (buffer != null) {
                 Module1.wcscpy((char*)(*((int*)((nint)buffer + 8))), wszStr);
             }
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
             *((int*)str) = (int)buffer;
         }
 
-        internal static unsafe void azb(COpcString* str, sbyte* szStr) {
+        internal static unsafe void SetString(COpcString* str, sbyte* szStr) {
             // The ANSI text is widened first. A failed conversion gives null, which empties the
             // string.
             char* wide = Module1.ToWide(szStr, -1);
-            Module1.azb(str, wide);
+            Module1.SetString(str, wide);
             Module1.OpcFree(wide);
         }
 
         /// <summary>
         /// The length in UTF-16 units. An empty string has length 0.
         /// </summary>
-        internal static unsafe uint ayx(COpcString* str) {
+        internal static unsafe uint GetLength(COpcString* str) {
             char* text = Module1.GetWideString(str);
             if (text == null) {
                 return 0;
@@ -128,22 +128,22 @@ namespace b {
             return Module1.wcslen(text);
         }
 
-        internal static unsafe void azo(COpcString* str, _GUID* cGuid) {
+        internal static unsafe void SetGuid(COpcString* str, _GUID* cGuid) {
             // 39 characters hold a GUID in braces with its terminator. A failed conversion empties
             // the string.
             char* text = stackalloc char[39];
             if (Module1.StringFromGUID2(cGuid, text, 39) == 0) {
-                Module1.aza(str);
+                Module1.ReleaseBuffer(str);
                 return;
             }
-            Module1.azb(str, text);
+            Module1.SetString(str, text);
         }
 
         /// <summary>
         /// Sets the token's text to uLength characters of data. A maximum length other than 0 cuts
         /// the text, and the truncated flag tells whether it did.
         /// </summary>
-        internal static unsafe void azr(COpcText* text, char* data, uint uLength) {
+        internal static unsafe void SetText(COpcText* text, char* data, uint uLength) {
             uint maxLength = Module1.GetTextMaxLength(text);
             bool truncated = maxLength != 0 && uLength > maxLength;
             if (truncated) {
@@ -160,7 +160,7 @@ namespace b {
         /// Where a read begins: the token's start position, past any whitespace when skip-leading is
         /// set.
         /// </summary>
-        internal static unsafe uint bav(COpcTextReader* reader, COpcText* cText) {
+        internal static unsafe uint GetReadStart(COpcTextReader* reader, COpcText* cText) {
             uint position = (uint)(*((int*)((nint)cText + 44)));
             if (Module1.IsSkipLeading(cText)) {
                 char* data = (char*)(*((int*)reader));
@@ -175,7 +175,7 @@ namespace b {
         /// True where the halt char stands, which stops the read. A zero halt char never halts.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bat(COpcTextReader* reader, COpcText* cText, uint uIndex) {
+        internal static unsafe bool IsHaltChar(COpcTextReader* reader, COpcText* cText, uint uIndex) {
             char halt = *((char*)((nint)cText + 52));
             return halt != '\0' && *((char*)(*((int*)reader) + (int)(uIndex * 2u))) == halt;
         }
@@ -185,7 +185,7 @@ namespace b {
         /// delim char, compared with the token's case rule.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bau(COpcTextReader* reader, COpcText* cText, uint uIndex) {
+        internal static unsafe bool IsDelimChar(COpcTextReader* reader, COpcText* cText, uint uIndex) {
             char character = *((char*)(*((int*)reader) + (int)(uIndex * 2u)));
             char* delims = Module1.GetDelims(cText);
             if (delims == null) {
@@ -205,13 +205,13 @@ namespace b {
         /// unless end of data counts as a delimiter.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bay(COpcTextReader* reader, COpcText* cText) {
+        internal static unsafe bool ReadWhitespace(COpcTextReader* reader, COpcText* cText) {
             char* data = (char*)(*((int*)reader));
-            uint start = Module1.bav(reader, cText);
+            uint start = Module1.GetReadStart(reader, cText);
             uint end = (uint)(*((int*)((nint)reader + 8)));
             uint index;
             for (index = start; index < end; index++) {
-                if (Module1.bat(reader, cText, index)) {
+                if (Module1.IsHaltChar(reader, cText, index)) {
                     return false;
                 }
                 if (Module1.iswspace(data[index]) == 0) {
@@ -232,16 +232,16 @@ namespace b {
         }
 
         /// <summary>
-        /// Reads a run of non-whitespace, with the same rules as bay.
+        /// Reads a run of non-whitespace, with the same rules as ReadWhitespace.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool baz(COpcTextReader* reader, COpcText* cText) {
+        internal static unsafe bool ReadNonWhitespace(COpcTextReader* reader, COpcText* cText) {
             char* data = (char*)(*((int*)reader));
-            uint start = Module1.bav(reader, cText);
+            uint start = Module1.GetReadStart(reader, cText);
             uint end = (uint)(*((int*)((nint)reader + 8)));
             uint index;
             for (index = start; index < end; index++) {
-                if (Module1.bat(reader, cText, index)) {
+                if (Module1.IsHaltChar(reader, cText, index)) {
                     return false;
                 }
                 if (Module1.iswspace(data[index]) != 0) {
@@ -266,13 +266,13 @@ namespace b {
         /// <summary>
         /// Raises the HRESULT as an exception. It does not return for a failure code.
         /// </summary>
-        internal static void awz(int hr) {
+        internal static void AtlThrow(int hr) {
             Marshal.ThrowExceptionForHR(hr);
         }
 
         #region Arrays
 
-        internal static unsafe int bdc(dh* list) {
+        internal static unsafe int GetPropertyCount(CItemPropertyArray* list) {
             return *((int*)((nint)list + 4));
         }
 
@@ -280,7 +280,7 @@ namespace b {
         /// Inserts the property at nIndex and moves the later ones up. Full storage doubles, starting
         /// at 1. E_OUTOFMEMORY leaves the list as it was.
         /// </summary>
-        internal static unsafe int bdd(dh* list, int nIndex, CItemProperty* pProp) {
+        internal static unsafe int InsertProperty(CItemPropertyArray* list, int nIndex, CItemProperty* pProp) {
             int size = *((int*)((nint)list + 4));
             if (size == *((int*)((nint)list + 8))) {
                 int newCapacity = (size == 0) ? 1 : size * 2;
@@ -301,23 +301,23 @@ namespace b {
         /// <summary>
         /// The array owns its items: each one is destroyed and freed, then the storage.
         /// </summary>
-        internal static unsafe void bdg(dp* array) {
-            for (int index = 0; index < Module1.GetDeviceItemCount((ATL.dq*)array); index++) {
-                CMyDeviceItem* item = (CMyDeviceItem*)(*((int*)Module1.GetDeviceItemAt((ATL.dq*)array, index)));
+        internal static unsafe void DeleteAllDeviceItems(CDeviceItemArray* array) {
+            for (int index = 0; index < Module1.GetDeviceItemCount((ATL.CDeviceItemAtlArray*)array); index++) {
+                CMyDeviceItem* item = (CMyDeviceItem*)(*((int*)Module1.GetDeviceItemAt((ATL.CDeviceItemAtlArray*)array, index)));
                 Module1.DeviceItemDestruct((CDeviceItem*)item);
                 Module1.delete((void*)item);
             }
-            Module1.RemoveAllDeviceItems((ATL.dq*)array);
+            Module1.RemoveAllDeviceItems((ATL.CDeviceItemAtlArray*)array);
         }
 
         /// <summary>
         /// Takes the item at nIndex out of the array, moving the later ones down, then destroys and
         /// frees it.
         /// </summary>
-        internal static unsafe int bdo(dp* array, int nIndex) {
-            int* slot = (int*)Module1.GetDeviceItemAt((ATL.dq*)array, nIndex);
+        internal static unsafe int DeleteDeviceItemAt(CDeviceItemArray* array, int nIndex) {
+            int* slot = (int*)Module1.GetDeviceItemAt((ATL.CDeviceItemAtlArray*)array, nIndex);
             CMyDeviceItem* item = (CMyDeviceItem*)(*slot);
-            int size = Module1.GetDeviceItemCount((ATL.dq*)array);
+            int size = Module1.GetDeviceItemCount((ATL.CDeviceItemAtlArray*)array);
             Module1.memmove(slot, slot + 1, (uint)((size - nIndex - 1) * 4));
             *((int*)((nint)array + 4)) = size - 1;
             Module1.DeviceItemDestruct((CDeviceItem*)item);
@@ -328,14 +328,14 @@ namespace b {
         /// <summary>
         /// Constructs the element in place in the slot at nIndex.
         /// </summary>
-        internal static unsafe void bdq(ATL.dq* array, int nIndex, CMyDeviceItem** element) {
+        internal static unsafe void ConstructDeviceItemAt(ATL.CDeviceItemAtlArray* array, int nIndex, CMyDeviceItem** element) {
             void* where = Module1.PlacementNewDeviceItem(4, (CMyDeviceItem**)(*((int*)array) + nIndex * 4));
-            Module1.ConstructDeviceItemWrapper((ATL.dq.Wrapper*)where, element);
+            Module1.ConstructDeviceItemWrapper((ATL.CDeviceItemAtlArray.Wrapper*)where, element);
         }
 
-        internal static unsafe void bds(ATL.dr* array, int nIndex, CWideString** element) {
+        internal static unsafe void ConstructWideStringAt(ATL.CWideStringAtlArray* array, int nIndex, CWideString** element) {
             void* where = Module1.PlacementNewWideString(4, (CWideString**)(*((int*)array) + nIndex * 4));
-            Module1.ConstructWideStringWrapper((ATL.dr.Wrapper*)where, element);
+            Module1.ConstructWideStringWrapper((ATL.CWideStringAtlArray.Wrapper*)where, element);
         }
 
         #endregion
@@ -345,21 +345,21 @@ namespace b {
         /// <summary>
         /// Destroys a branch: everything below it, then its name.
         /// </summary>
-        internal static unsafe void bez(CSASBranch* branch) {
-            Module1.bfl(branch, 0);
+        internal static unsafe void DestructBranch(CSASBranch* branch) {
+            Module1.DeleteChildren(branch, 0);
             Module1.WideStringDestruct((CWideString*)branch);
         }
 
         /// <summary>
-        /// Constructs a branch, the counterpart of bez: its name, its parent at 4, its branch map at 8
-        /// and its leaf map at 56.
+        /// Constructs a branch, the counterpart of DestructBranch: its name, its parent at 4, its branch
+        /// map at 8 and its leaf map at 56.
         /// </summary>
         internal static unsafe CSASBranch* ConstructBranch(CSASBranch* branch, char* szName, CSASBranch* parent) {
             Module1.WideStringConstruct((CWideString*)branch);
             Module1.WideStringSetString((CWideString*)branch, szName);
             *((int*)((nint)branch + 4)) = (int)parent;
-            Module1.ConstructBranchMap((ATL.dv*)((nint)branch + 8), 17, 0.75f, 0.25f, 2.25f, 10);
-            Module1.ConstructLeafMap((ATL.dw*)((nint)branch + 56), 17, 0.75f, 0.25f, 2.25f, 10);
+            Module1.ConstructBranchMap((ATL.CBranchMap*)((nint)branch + 8), 17, 0.75f, 0.25f, 2.25f, 10);
+            Module1.ConstructLeafMap((ATL.CLeafMap*)((nint)branch + 56), 17, 0.75f, 0.25f, 2.25f, 10);
             return branch;
         }
 
@@ -368,10 +368,10 @@ namespace b {
         /// </summary>
         internal static unsafe CSASBranch* AddBranch(CSASBranch* branch, char* szName) {
             CSASBranch* child = Module1.ConstructBranch((CSASBranch*)Module1.@new((uint)sizeof(CSASBranch)), szName, branch);
-            ATL.dv* map = (ATL.dv*)((nint)branch + 8);
+            ATL.CBranchMap* map = (ATL.CBranchMap*)((nint)branch + 8);
             char* key = Module1.GetWideStringBuffer((CWideString*)child);
             uint hash = Module1.HashString(&key);
-            ATL.dv.CNode* node = Module1.NewBranchNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
+            ATL.CBranchMap.CNode* node = Module1.NewBranchNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
             *((int*)((nint)node + 4)) = (int)child;
             return child;
         }
@@ -383,10 +383,10 @@ namespace b {
             CSASLeaf* leaf = (CSASLeaf*)Module1.@new((uint)sizeof(CSASLeaf));
             Module1.WideStringConstruct((CWideString*)leaf);
             int hr = Module1.CreateLeaf(leaf, szName, pDItem);
-            ATL.dw* map = (ATL.dw*)((nint)branch + 56);
+            ATL.CLeafMap* map = (ATL.CLeafMap*)((nint)branch + 56);
             char* key = Module1.GetWideStringBuffer(Module1.GetLeafName(leaf));
             uint hash = Module1.HashString(&key);
-            ATL.dw.CNode* node = Module1.NewLeafNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
+            ATL.CLeafMap.CNode* node = Module1.NewLeafNode(map, &key, hash % (uint)(*((int*)((nint)map + 8))), hash);
             *((int*)((nint)node + 4)) = (int)leaf;
             return hr;
         }
@@ -394,7 +394,7 @@ namespace b {
         /// <summary>
         /// Destroys a leaf's name. The device item belongs to the server's item array.
         /// </summary>
-        internal static unsafe void beu(CSASLeaf* leaf) {
+        internal static unsafe void DestructLeaf(CSASLeaf* leaf) {
             Module1.WideStringDestruct((CWideString*)leaf);
         }
 
@@ -403,19 +403,19 @@ namespace b {
         /// access rights filter (0 passes all) in this branch, or in the child branch named by
         /// szBranch. The names and their array come from OpcAlloc. S_FALSE means none passed.
         /// </summary>
-        internal static unsafe int bfi(CSASBranch* branch, char* szBranch, char* szFilterCriteria, ushort vtDataTypeFilter, uint dwAccessRightsFilter, uint* pdwNumOfLeafs, char*** ppszLeafs) {
+        internal static unsafe int BrowseBranchLeafs(CSASBranch* branch, char* szBranch, char* szFilterCriteria, ushort vtDataTypeFilter, uint dwAccessRightsFilter, uint* pdwNumOfLeafs, char*** ppszLeafs) {
             *((int*)pdwNumOfLeafs) = 0;
             *((int*)ppszLeafs) = 0;
             if (szBranch != null) {
                 // The child is looked up by name in the branch map, as its key was hashed.
-                ATL.dv* branches = (ATL.dv*)((nint)branch + 8);
+                ATL.CBranchMap* branches = (ATL.CBranchMap*)((nint)branch + 8);
                 char* key = szBranch;
                 uint hash = Module1.HashString(&key);
                 CSASBranch* child = null;
                 if (*((int*)branches) != 0) {
                     int node = *((int*)(*((int*)branches) + (int)(hash % (uint)(*((int*)((nint)branches + 8))) * 4)));
                     for (; node != 0; node = *((int*)(node + 8))) {
-                        if (Module1.GetBranchNodeHash((ATL.dv.CNode*)node) == hash && Module1.StringKeyEquals((char**)node, &key)) {
+                        if (Module1.GetBranchNodeHash((ATL.CBranchMap.CNode*)node) == hash && Module1.StringKeyEquals((char**)node, &key)) {
                             child = (CSASBranch*)(*((int*)(node + 4)));
                             break;
                         }
@@ -426,7 +426,7 @@ namespace b {
                 }
                 branch = child;
             }
-            ATL.dw* leafs = (ATL.dw*)((nint)branch + 56);
+            ATL.CLeafMap* leafs = (ATL.CLeafMap*)((nint)branch + 56);
             uint count = Module1.GetLeafMapCount(leafs);
             int* names = null;
             if (count != 0) {
@@ -471,7 +471,7 @@ namespace b {
         /// item's name, joined by dots. The name must be a leaf or a child branch of this branch. The
         /// ID comes from OpcAlloc.
         /// </summary>
-        internal static unsafe int bfk(CSASBranch* branch, char* szItemDataID, char** szItemID) {
+        internal static unsafe int BuildFullItemID(CSASBranch* branch, char* szItemDataID, char** szItemID) {
             if (szItemDataID == null || *szItemDataID == '\0') {
                 return -2147024809;
             }
@@ -493,7 +493,7 @@ namespace b {
             if (!found) {
                 return -2147024809;
             }
-            a.eh path;
+            PathBuffer path;
             *((char*)&path) = '\0';
             int depth = 0;
             for (CSASBranch* current = branch; *((int*)((nint)current + 4)) != 0; current = (CSASBranch*)(*((int*)((nint)current + 4)))) {
@@ -522,8 +522,8 @@ namespace b {
         /// Deletes the branch's leafs and, unless fLeafsOnly is set, its child branches with all
         /// below them. Rehashing is held off while the nodes go, and the emptied maps drop their bins.
         /// </summary>
-        internal static unsafe void bfl(CSASBranch* branch, int fLeafsOnly) {
-            ATL.dw* leafs = (ATL.dw*)((nint)branch + 56);
+        internal static unsafe void DeleteChildren(CSASBranch* branch, int fLeafsOnly) {
+            ATL.CLeafMap* leafs = (ATL.CLeafMap*)((nint)branch + 56);
             __POSITION* pos = null;
             for (uint bin = 0; *((int*)leafs) != 0 && bin < (uint)(*((int*)((nint)leafs + 8))) && pos == null; bin++) {
                 pos = (__POSITION*)(*((int*)(*((int*)leafs) + (int)(bin * 4))));
@@ -531,7 +531,7 @@ namespace b {
             Module1.DisableLeafMapRehash(leafs);
             while (pos != null) {
                 // pos moves on before its node goes onto the free list.
-                ATL.dw.CNode* node = (ATL.dw.CNode*)pos;
+                ATL.CLeafMap.CNode* node = (ATL.CLeafMap.CNode*)pos;
                 Module1.DeleteLeaf((CSASLeaf*)(*((int*)Module1.GetNextLeaf(leafs, &pos))), 1);
                 Module1.FreeLeafNode(leafs, node);
             }
@@ -543,14 +543,14 @@ namespace b {
             if (fLeafsOnly != 0) {
                 return;
             }
-            ATL.dv* branches = (ATL.dv*)((nint)branch + 8);
+            ATL.CBranchMap* branches = (ATL.CBranchMap*)((nint)branch + 8);
             pos = null;
             for (uint bin = 0; *((int*)branches) != 0 && bin < (uint)(*((int*)((nint)branches + 8))) && pos == null; bin++) {
                 pos = (__POSITION*)(*((int*)(*((int*)branches) + (int)(bin * 4))));
             }
             Module1.DisableBranchMapRehash(branches);
             while (pos != null) {
-                ATL.dv.CNode* node = (ATL.dv.CNode*)pos;
+                ATL.CBranchMap.CNode* node = (ATL.CBranchMap.CNode*)pos;
                 Module1.DeleteBranch((CSASBranch*)(*((int*)Module1.GetNextBranch(branches, &pos))), 1);
                 Module1.FreeBranchNode(branches, node);
             }
@@ -570,7 +570,7 @@ namespace b {
         /// thresholds follow the new bin count. False when the bins cannot be had.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bgr(ATL.dv* map, uint nBins, [MarshalAs(UnmanagedType.U1)] bool bAllocNow) {
+        internal static unsafe bool InitBranchMapHashTable(ATL.CBranchMap* map, uint nBins, [MarshalAs(UnmanagedType.U1)] bool bAllocNow) {
             if (*((int*)map) != 0) {
                 Module1.DeleteBuffer((void*)(*((int*)map)));
                 *((int*)map) = 0;
@@ -596,7 +596,7 @@ namespace b {
         /// The bin count that gives the optimal load for nElements, raised to a prime of at least
         /// 17. For example, 40 elements at load 0.75 give 53 bins.
         /// </summary>
-        internal static unsafe uint bgw(ATL.dv* map, uint nElements) {
+        internal static unsafe uint PickBranchMapSize(ATL.CBranchMap* map, uint nElements) {
             ulong bins = (ulong)((double)nElements / (double)(*((float*)((nint)map + 12))));
             if (bins < 17) {
                 bins = 17;
@@ -616,15 +616,15 @@ namespace b {
         /// <summary>
         /// The node after pNode: the next in its bin, else the first of a later bin, else null.
         /// </summary>
-        internal static unsafe ATL.dv.CNode* bhc(ATL.dv* map, ATL.dv.CNode* pNode) {
+        internal static unsafe ATL.CBranchMap.CNode* FindNextBranchNode(ATL.CBranchMap* map, ATL.CBranchMap.CNode* pNode) {
             if (*((int*)((nint)pNode + 8)) != 0) {
-                return (ATL.dv.CNode*)(*((int*)((nint)pNode + 8)));
+                return (ATL.CBranchMap.CNode*)(*((int*)((nint)pNode + 8)));
             }
             uint nBins = (uint)(*((int*)((nint)map + 8)));
             for (uint bin = Module1.GetBranchNodeHash(pNode) % nBins + 1; bin < nBins; bin++) {
                 int node = *((int*)(*((int*)map) + (int)(bin * 4)));
                 if (node != 0) {
-                    return (ATL.dv.CNode*)node;
+                    return (ATL.CBranchMap.CNode*)node;
                 }
             }
             return null;
@@ -634,7 +634,7 @@ namespace b {
         /// Moves every node into nBins new bins. Before the first insert there are no bins, and only
         /// the bin count changes. When the new bins cannot be had, the old ones stay in use.
         /// </summary>
-        internal static unsafe void bht(ATL.dv* map, uint nBins) {
+        internal static unsafe void RehashBranchMap(ATL.CBranchMap* map, uint nBins) {
             if (*((int*)map) == 0) {
                 *((int*)((nint)map + 8)) = (int)nBins;
                 Module1.UpdateBranchMapThresholds(map);
@@ -655,7 +655,7 @@ namespace b {
                 int node = oldBins[bin];
                 while (node != 0) {
                     int next = *((int*)(node + 8));
-                    uint target = Module1.GetBranchNodeHash((ATL.dv.CNode*)node) % nBins;
+                    uint target = Module1.GetBranchNodeHash((ATL.CBranchMap.CNode*)node) % nBins;
                     *((int*)(node + 8)) = bins[target];
                     bins[target] = node;
                     node = next;
@@ -672,16 +672,16 @@ namespace b {
         /// from a new block of nBlockSize nodes. Past the grow threshold the map rehashes, unless
         /// rehashing is held off.
         /// </summary>
-        internal static unsafe ATL.dv.CNode* bhu(ATL.dv* map, char** key, uint iBin, uint nHash) {
+        internal static unsafe ATL.CBranchMap.CNode* AllocBranchNode(ATL.CBranchMap* map, char** key, uint iBin, uint nHash) {
             if (*((int*)((nint)map + 44)) == 0) {
                 uint blockSize = (uint)(*((int*)((nint)map + 36)));
                 uint size;
                 if (Module1.MultiplyChecked(&size, blockSize, 16) < 0 || Module1.AddChecked(&size, size, 4) < 0) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
                 ATL.CAtlPlex* plex = (ATL.CAtlPlex*)Module1.malloc(size);
                 if (plex == null) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
                 *((int*)plex) = *((int*)((nint)map + 40));
                 *((int*)((nint)map + 40)) = (int)plex;
@@ -693,7 +693,7 @@ namespace b {
                     free = free - 16;
                 }
             }
-            ATL.dv.CNode* node = (ATL.dv.CNode*)(*((int*)((nint)map + 44)));
+            ATL.CBranchMap.CNode* node = (ATL.CBranchMap.CNode*)(*((int*)((nint)map + 44)));
             *((int*)((nint)map + 44)) = *((int*)((nint)node + 8));
             Module1.ConstructBranchNode(node, key, nHash);
             *((int*)((nint)node + 4)) = 0;
@@ -702,7 +702,7 @@ namespace b {
             *bin = (int)node;
             *((int*)((nint)map + 4)) = *((int*)((nint)map + 4)) + 1;
             if ((uint)(*((int*)((nint)map + 4))) > (uint)(*((int*)((nint)map + 24))) && !Module1.IsBranchMapLocked(map)) {
-                Module1.bht(map, Module1.bgw(map, (uint)(*((int*)((nint)map + 4)))));
+                Module1.RehashBranchMap(map, Module1.PickBranchMapSize(map, (uint)(*((int*)((nint)map + 4)))));
             }
             return node;
         }
@@ -714,7 +714,7 @@ namespace b {
         // The leaf map works as the branch map does.
 
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool bhe(ATL.dw* map, uint nBins, [MarshalAs(UnmanagedType.U1)] bool bAllocNow) {
+        internal static unsafe bool InitLeafMapHashTable(ATL.CLeafMap* map, uint nBins, [MarshalAs(UnmanagedType.U1)] bool bAllocNow) {
             if (*((int*)map) != 0) {
                 Module1.DeleteBuffer((void*)(*((int*)map)));
                 *((int*)map) = 0;
@@ -736,25 +736,25 @@ namespace b {
             return true;
         }
 
-        internal static unsafe uint bhj(ATL.dw* map, uint nElements) {
-            return Module1.bgw((ATL.dv*)map, nElements);
+        internal static unsafe uint PickLeafMapSize(ATL.CLeafMap* map, uint nElements) {
+            return Module1.PickBranchMapSize((ATL.CBranchMap*)map, nElements);
         }
 
-        internal static unsafe ATL.dw.CNode* bhp(ATL.dw* map, ATL.dw.CNode* pNode) {
+        internal static unsafe ATL.CLeafMap.CNode* FindNextLeafNode(ATL.CLeafMap* map, ATL.CLeafMap.CNode* pNode) {
             if (*((int*)((nint)pNode + 8)) != 0) {
-                return (ATL.dw.CNode*)(*((int*)((nint)pNode + 8)));
+                return (ATL.CLeafMap.CNode*)(*((int*)((nint)pNode + 8)));
             }
             uint nBins = (uint)(*((int*)((nint)map + 8)));
             for (uint bin = Module1.GetLeafNodeHash(pNode) % nBins + 1; bin < nBins; bin++) {
                 int node = *((int*)(*((int*)map) + (int)(bin * 4)));
                 if (node != 0) {
-                    return (ATL.dw.CNode*)node;
+                    return (ATL.CLeafMap.CNode*)node;
                 }
             }
             return null;
         }
 
-        internal static unsafe void bhw(ATL.dw* map, uint nBins) {
+        internal static unsafe void RehashLeafMap(ATL.CLeafMap* map, uint nBins) {
             if (*((int*)map) == 0) {
                 *((int*)((nint)map + 8)) = (int)nBins;
                 Module1.UpdateLeafMapThresholds(map);
@@ -775,7 +775,7 @@ namespace b {
                 int node = oldBins[bin];
                 while (node != 0) {
                     int next = *((int*)(node + 8));
-                    uint target = Module1.GetLeafNodeHash((ATL.dw.CNode*)node) % nBins;
+                    uint target = Module1.GetLeafNodeHash((ATL.CLeafMap.CNode*)node) % nBins;
                     *((int*)(node + 8)) = bins[target];
                     bins[target] = node;
                     node = next;
@@ -787,16 +787,16 @@ namespace b {
             Module1.UpdateLeafMapThresholds(map);
         }
 
-        internal static unsafe ATL.dw.CNode* bhx(ATL.dw* map, char** key, uint iBin, uint nHash) {
+        internal static unsafe ATL.CLeafMap.CNode* AllocLeafNode(ATL.CLeafMap* map, char** key, uint iBin, uint nHash) {
             if (*((int*)((nint)map + 44)) == 0) {
                 uint blockSize = (uint)(*((int*)((nint)map + 36)));
                 uint size;
                 if (Module1.MultiplyChecked(&size, blockSize, 16) < 0 || Module1.AddChecked(&size, size, 4) < 0) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
                 ATL.CAtlPlex* plex = (ATL.CAtlPlex*)Module1.malloc(size);
                 if (plex == null) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
                 *((int*)plex) = *((int*)((nint)map + 40));
                 *((int*)((nint)map + 40)) = (int)plex;
@@ -807,7 +807,7 @@ namespace b {
                     free = free - 16;
                 }
             }
-            ATL.dw.CNode* node = (ATL.dw.CNode*)(*((int*)((nint)map + 44)));
+            ATL.CLeafMap.CNode* node = (ATL.CLeafMap.CNode*)(*((int*)((nint)map + 44)));
             *((int*)((nint)map + 44)) = *((int*)((nint)node + 8));
             Module1.ConstructLeafNode(node, key, nHash);
             *((int*)((nint)node + 4)) = 0;
@@ -816,7 +816,7 @@ namespace b {
             *bin = (int)node;
             *((int*)((nint)map + 4)) = *((int*)((nint)map + 4)) + 1;
             if ((uint)(*((int*)((nint)map + 4))) > (uint)(*((int*)((nint)map + 24))) && !Module1.IsLeafMapLocked(map)) {
-                Module1.bhw(map, Module1.bhj(map, (uint)(*((int*)((nint)map + 4)))));
+                Module1.RehashLeafMap(map, Module1.PickLeafMapSize(map, (uint)(*((int*)((nint)map + 4)))));
             }
             return node;
         }
@@ -827,25 +827,25 @@ namespace b {
         /// Destroys the server: stops its worker, drops the item tree and the items, then its lock,
         /// its item array and the core's handler.
         /// </summary>
-        internal static unsafe void bcf(CMyDataServer* server) {
+        internal static unsafe void DestructDataServer(CMyDataServer* server) {
             Module1.StopWorkerThread(server);
             Module1.RemoveAllItems(server);
-            Module1.bez((CSASBranch*)((nint)server + 228));
+            Module1.DestructBranch((CSASBranch*)((nint)server + 228));
             Module1.RWLockDestruct((CRWLock*)((nint)server + 176));
-            Module1.DestructDeviceItemArray((ATL.dq*)((nint)server + 164));
+            Module1.DestructDeviceItemArray((ATL.CDeviceItemAtlArray*)((nint)server + 164));
             Module1.ServerHandlerDestruct((CServerClassHandler*)server);
         }
 
         /// <summary>
-        /// Constructs the server, the counterpart of bcf: the core's handler initialized with the
-        /// class name, the item array, the lock, no worker, the running state, the bandwidth and the
-        /// root branch, which has no name.
+        /// Constructs the server, the counterpart of DestructDataServer: the core's handler initialized
+        /// with the class name, the item array, the lock, no worker, the running state, the bandwidth
+        /// and the root branch, which has no name.
         /// </summary>
         internal static unsafe CMyDataServer* ConstructDataServer(CMyDataServer* server, char* szServerClassID) {
             Module1.memset(server, 0, (uint)sizeof(CMyDataServer));
             Module1.ServerHandlerConstruct((CServerClassHandler*)server);
             Module1.ServerHandlerInitialize((CServerClassHandler*)server, 0, szServerClassID, 0);
-            Module1.ConstructDeviceItemArray((dp*)((nint)server + 164));
+            Module1.ConstructDeviceItemArray((CDeviceItemArray*)((nint)server + 164));
             Module1.RWLockConstruct((CRWLock*)((nint)server + 176));
             Module1.RWLockInitialize((CRWLock*)((nint)server + 176));
             Module1.SetServerState(server, tagOPCSERVERSTATE.OPC_STATUS_RUNNING);
@@ -862,7 +862,7 @@ namespace b {
             Module1.DeviceItemConstruct((CDeviceItem*)item);
             int hr = Module1.CreateDeviceItem(item, dwAppItemHandle, szItemID, dwAccessRights, pvValue, 1, 0, null, null, 0, null);
             *((int*)ppItem) = (int)item;
-            Module1.AddDeviceItem((ATL.dq*)((nint)server + 164), ppItem);
+            Module1.AddDeviceItem((ATL.CDeviceItemAtlArray*)((nint)server + 164), ppItem);
             return hr;
         }
 
@@ -887,7 +887,7 @@ namespace b {
         /// The module has per-process work: its process exit list.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool bjk() {
+        internal static bool HasPerProcessStage() {
             return true;
         }
 
@@ -895,7 +895,7 @@ namespace b {
         /// The module has native work: it starts the C runtime.
         /// </summary>
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static bool bjl() {
+        internal static bool HasNativeStage() {
             return true;
         }
 
@@ -903,23 +903,23 @@ namespace b {
         /// Runs the per-process and native stages once in the process. The module runs in the
         /// default domain, so they run here rather than through a call into that domain.
         /// </summary>
-        internal static void bjn() {
+        internal static void RunProcessStages() {
             if (!Module1.NeedsNativeInitialization()) {
                 return;
             }
-            if (Module1.bjk() && !Module1.awh) {
+            if (Module1.HasPerProcessStage() && !Module1.perProcessInitialized) {
                 Module1.processInitState = b.Progress.State.Started;
                 Module1._initatexit_m();
-                Module1.awh = true;
+                Module1.perProcessInitialized = true;
                 Module1.processInitState = b.Progress.State.Completed;
             }
-            if (Module1.bjl() && !Module1.awj && Module1.__native_startup_state == __enative_startup_state.__uninitialized) {
+            if (Module1.HasNativeStage() && !Module1.nativeInitialized && Module1.__native_startup_state == __enative_startup_state.__uninitialized) {
                 Module1.nativeInitState = b.Progress.State.Started;
                 Module1.__native_startup_state = __enative_startup_state.__initializing;
                 // The globals hold their values from the start, so nothing else runs here.
                 Module1.__native_startup_state = __enative_startup_state.__initialized;
-                Module1.awn = true;
-                Module1.awj = true;
+                Module1.startedRuntime = true;
+                Module1.nativeInitialized = true;
                 Module1.nativeInitState = b.Progress.State.Completed;
             }
         }
@@ -927,14 +927,14 @@ namespace b {
         /// <summary>
         /// The stages of the module's start, in order. Each names itself in the load message first.
         /// </summary>
-        internal static unsafe void bkb(LanguageSupport* support) {
+        internal static unsafe void RunStartStages(LanguageSupport* support) {
             Module1.isDefaultDomain = AppDomain.CurrentDomain.IsDefaultAppDomain();
-            Module1.SetMessage((ei*)support, "The C++ module failed to load during vtable initialization.\n");
+            Module1.SetMessage((MessageHolder*)support, "The C++ module failed to load during vtable initialization.\n");
             // The module has no vtables to fix up.
             Module1.vtableInitState = b.Progress.State.Started;
             Module1.vtableInitState = b.Progress.State.Completed;
             Module1.InitializeDefaultDomain(support);
-            Module1.SetMessage((ei*)support, "The C++ module failed to load during appdomain initialization.\n");
+            Module1.SetMessage((MessageHolder*)support, "The C++ module failed to load during appdomain initialization.\n");
             Module1.domainInitState = b.Progress.State.Started;
             // The domain's exit list is not set up here: its pointers are typed as pointers to
             // function pointers, and Mono 6.8 aborts when it compiles _initatexit_app_domain. With
@@ -948,18 +948,18 @@ namespace b {
         /// Run by the last module out: the process exit list and the C runtime's end, in the default
         /// domain, which is this one.
         /// </summary>
-        internal static unsafe void bke() {
+        internal static unsafe void ExitLastModule() {
             Module1.DefaultDomainExitCallback(null);
         }
 
         /// <summary>
         /// Keeps the lock object through a GCHandle, whose value is lockHandle.
         /// </summary>
-        internal static unsafe void bkq(object value) {
+        internal static unsafe void SetLockObject(object value) {
             Module1.lockHandle = GCHandle.ToIntPtr(GCHandle.Alloc(value)).ToPointer();
         }
 
-        internal static object bkr() {
+        internal static object GetLockObject() {
             ValueType handle = Module1.GetLockHandle();
             if (handle == null) {
                 return null;
@@ -967,7 +967,7 @@ namespace b {
             return ((GCHandle)handle).Target;
         }
 
-        internal static unsafe void bks() {
+        internal static unsafe void FreeLockHandle() {
             ValueType handle = Module1.GetLockHandle();
             if (handle != null) {
                 ((GCHandle)handle).Free();
@@ -1003,13 +1003,13 @@ namespace b {
         /// Runs the process exit list the same way.
         /// </summary>
         internal static unsafe void _exit_callback() {
-            if (Module1.awr == 0) {
+            if (Module1.__exit_list_size == 0) {
                 return;
             }
-            Module1.RunExitList((int*)Module1.DecodePointer(Module1.aws), (int*)Module1.DecodePointer(Module1.awt));
-            Module1.aws = Module1._encoded_null();
-            Module1.awt = Module1.aws;
-            Module1.awr = 0;
+            Module1.RunExitList((int*)Module1.DecodePointer(Module1.__onexitbegin), (int*)Module1.DecodePointer(Module1.__onexitend));
+            Module1.__onexitbegin = Module1._encoded_null();
+            Module1.__onexitend = Module1.__onexitbegin;
+            Module1.__exit_list_size = 0;
             Module1.ReleaseLock();
         }
 

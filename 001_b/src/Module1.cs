@@ -672,7 +672,7 @@ namespace b {
         }
         
         internal static unsafe void ClearString(COpcString* str) {
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
         }
         
         /// <summary>
@@ -685,13 +685,13 @@ namespace b {
         
         internal static unsafe COpcString* ConstructString(COpcString* str, sbyte* szStr) {
             *((int*)str) = 0;
-            Module1.azb(str, szStr);
+            Module1.SetString(str, szStr);
             return str;
         }
         
         internal static unsafe COpcString* ConstructString(COpcString* str, char* wszStr) {
             *((int*)str) = 0;
-            Module1.azb(str, wszStr);
+            Module1.SetString(str, wszStr);
             return str;
         }
         
@@ -704,12 +704,12 @@ namespace b {
         
         internal static unsafe COpcString* ConstructString(COpcString* str, _GUID* cGuid) {
             *((int*)str) = 0;
-            Module1.azo(str, cGuid);
+            Module1.SetGuid(str, cGuid);
             return str;
         }
         
         internal static unsafe void DestructString(COpcString* str) {
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
         }
         
         internal static unsafe sbyte* GetAnsiString(COpcString* str) {
@@ -754,14 +754,14 @@ namespace b {
         internal static unsafe COpcString* AppendString(COpcString* str, COpcString* cStr) {
             // If both lengths are zero, AllocBuffer returns null and the result is the empty
             // string.
-            COpcString.TStrBuf* buffer = Module1.AllocBuffer(Module1.ayx(str) + Module1.ayx(cStr));
+            COpcString.TStrBuf* buffer = Module1.AllocBuffer(Module1.GetLength(str) + Module1.GetLength(cStr));
             if (buffer == null) {
                 Module1.ClearString(str);
                 return str;
             }
             char* target = (char*)(*((int*)((nint)buffer + 8)));
-            // Both sources are copied into the new buffer before aza runs on str. This lets cStr
-            // be the same string as str.
+            // Both sources are copied into the new buffer before ReleaseBuffer runs on str. This lets
+            // cStr be the same string as str.
             if (Module1.GetWideString(str) != null) {
                 Module1.wcscpy(target, Module1.GetWideString(str));
             }
@@ -770,7 +770,7 @@ namespace b {
             }
             // The new buffer replaces the old one with its count still 1, so str is its only
             // holder.
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
             *((int*)str) = (int)buffer;
             return str;
         }
@@ -799,16 +799,17 @@ namespace b {
         }
 
         internal static unsafe void AllocString(COpcString* str, uint uLength) {
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
             *((int*)str) = (int)Module1.AllocBuffer(uLength);
         }
         
         internal static unsafe void AssignBuffer(COpcString* str, COpcString* cStr) {
-            // The early return keeps aza from running on the buffer that is about to be shared.
+            // The early return keeps ReleaseBuffer from running on the buffer that is about to be
+            // shared.
             if (cStr == str || *((int*)cStr) == *((int*)str)) {
                 return;
             }
-            Module1.aza(str);
+            Module1.ReleaseBuffer(str);
             *((int*)str) = *((int*)cStr);
             if (*((int*)str) != 0) {
                 // The reference count at offset 0 of the buffer is raised atomically, because
@@ -1160,7 +1161,7 @@ namespace b {
         internal static unsafe void CopyData(COpcTextReader* reader, COpcText* cText, uint uStart, uint uEnd) {
             // The token covers [uStart, uEnd) but records an inclusive end. For example, start 2
             // and end 5 copy 3 chars and record end 4.
-            Module1.azr(cText, (char*)(*((int*)reader) + (int)(uStart * 2u)), uEnd - uStart);
+            Module1.SetText(cText, (char*)(*((int*)reader) + (int)(uStart * 2u)), uEnd - uStart);
             Module1.SetStart(cText, uStart);
             Module1.SetEnd(cText, uEnd - 1u);
         }
@@ -1173,7 +1174,7 @@ namespace b {
             if (searchLength == 0) {
                 return false;
             }
-            uint position = Module1.bav(reader, cText);
+            uint position = Module1.GetReadStart(reader, cText);
             // Fails early when the search text is longer than what remains after the start
             // position.
             if (searchLength > (uint)(*((int*)((nint)reader + 8)) - (int)position)) {
@@ -1182,7 +1183,7 @@ namespace b {
             // The last candidate is end minus the search length, so a match always fits. For
             // example, end 10 and length 3 try indices up to 7.
             for (uint index = position; index < (uint)(*((int*)((nint)reader + 8)) - (int)searchLength + 1); index++) {
-                if (Module1.bat(reader, cText, index)) {
+                if (Module1.IsHaltChar(reader, cText, index)) {
                     return false;
                 }
                 if (Module1.IsEqual(cText, (char*)(*((int*)reader) + (int)(index * 2u)), search, searchLength)) {
@@ -1199,17 +1200,17 @@ namespace b {
         
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool ReadDelimited(COpcTextReader* reader, COpcText* cText) {
-            uint start = Module1.bav(reader, cText);
+            uint start = Module1.GetReadStart(reader, cText);
             if (start >= (uint)(*((int*)((nint)reader + 8)))) {
                 return false;
             }
             uint index;
             for (index = start; index < (uint)(*((int*)((nint)reader + 8))); index++) {
-                if (Module1.bat(reader, cText, index)) {
+                if (Module1.IsHaltChar(reader, cText, index)) {
                     return false;
                 }
-                // The character where bau is true is not part of the token.
-                if (Module1.bau(reader, cText, index)) {
+                // The character where IsDelimChar is true is not part of the token.
+                if (Module1.IsDelimChar(reader, cText, index)) {
                     Module1.CopyData(reader, cText, start, index);
                     return true;
                 }
@@ -1233,9 +1234,9 @@ namespace b {
             case COpcText.Type.Literal:
                 return Module1.ReadLiteral(reader, cText);
             case COpcText.Type.NonWhitespace:
-                return Module1.baz(reader, cText);
+                return Module1.ReadNonWhitespace(reader, cText);
             case COpcText.Type.Whitespace:
-                return Module1.bay(reader, cText);
+                return Module1.ReadWhitespace(reader, cText);
             case COpcText.Type.Delimited:
                 return Module1.ReadDelimited(reader, cText);
             // An unknown token type never reads anything.
@@ -1342,7 +1343,7 @@ namespace b {
         }
         
         internal static unsafe int AddItemProperty(CServerClassHandler* handler, CItemProperty* pProp) {
-            int hr = Module1.bdd((dh*)((nint)handler + 148), Module1.bdc((dh*)((nint)handler + 148)), pProp);
+            int hr = Module1.InsertProperty((CItemPropertyArray*)((nint)handler + 148), Module1.GetPropertyCount((CItemPropertyArray*)((nint)handler + 148)), pProp);
             return hr;
         }
         
@@ -1370,13 +1371,13 @@ namespace b {
             return (CSASBranch*)((nint)server + 228);
         }
         
-        internal static unsafe dn* ConstructWideStringArray(dn* array) {
-            Module1.ConstructWideStringAtlArray((ATL.dr*)array);
+        internal static unsafe CWideStringArray* ConstructWideStringArray(CWideStringArray* array) {
+            Module1.ConstructWideStringAtlArray((ATL.CWideStringAtlArray*)array);
             return array;
         }
         
-        internal static unsafe dp* ConstructDeviceItemArray(dp* array) {
-            Module1.ConstructDeviceItemAtlArray((ATL.dq*)array);
+        internal static unsafe CDeviceItemArray* ConstructDeviceItemArray(CDeviceItemArray* array) {
+            Module1.ConstructDeviceItemAtlArray((ATL.CDeviceItemAtlArray*)array);
             return array;
         }
         
@@ -1468,7 +1469,7 @@ namespace b {
             if (Module1.gdwBrowseMode == 0) {
                 CSASBranch* branch = (CSASBranch*)(*((int*)ppCustomData));
                 Module1.RWLockBeginReading((CRWLock*)((nint)server + 176));
-                hr = Module1.bfk(branch, szItemDataID, szItemID);
+                hr = Module1.BuildFullItemID(branch, szItemDataID, szItemID);
                 Module1.RWLockEndReading((CRWLock*)((nint)server + 176));
             }
             else {
@@ -1481,8 +1482,8 @@ namespace b {
             // The tree and the item array are cleared under one write lock, so readers in
             // GetFullItemID never see a tree that refers to removed items.
             Module1.RWLockBeginWriting((CRWLock*)((nint)server + 176));
-            Module1.bfl((CSASBranch*)((nint)server + 228), 0);
-            Module1.bdg((dp*)((nint)server + 164));
+            Module1.DeleteChildren((CSASBranch*)((nint)server + 228), 0);
+            Module1.DeleteAllDeviceItems((CDeviceItemArray*)((nint)server + 164));
             Module1.RWLockEndWriting((CRWLock*)((nint)server + 176));
             int hr = 0;
             return hr;
@@ -1528,35 +1529,35 @@ namespace b {
             *((int*)((nint)data + 16)) = 0;
         }
         
-        internal static unsafe int RemoveDeviceItem(dp* array, CMyDeviceItem** item) {
-            int index = Module1.FindDeviceItem((ATL.dq*)array, item);
+        internal static unsafe int RemoveDeviceItem(CDeviceItemArray* array, CMyDeviceItem** item) {
+            int index = Module1.FindDeviceItem((ATL.CDeviceItemAtlArray*)array, item);
             // An item that is not in the array is not an error, and 0 is returned.
             if (index == -1) {
                 return 0;
             }
-            return Module1.bdo(array, index);
+            return Module1.DeleteDeviceItemAt(array, index);
         }
         
-        internal static unsafe ATL.dq* ConstructDeviceItemAtlArray(ATL.dq* array) {
+        internal static unsafe ATL.CDeviceItemAtlArray* ConstructDeviceItemAtlArray(ATL.CDeviceItemAtlArray* array) {
             *((int*)array) = 0;
             *((int*)((nint)array + 4)) = 0;
             *((int*)((nint)array + 8)) = 0;
             return array;
         }
         
-        internal static unsafe int GetDeviceItemCount(ATL.dq* array) {
+        internal static unsafe int GetDeviceItemCount(ATL.CDeviceItemAtlArray* array) {
             return *((int*)((nint)array + 4));
         }
         
-        internal static unsafe int AddDeviceItem(ATL.dq* array, CMyDeviceItem** element) {
+        internal static unsafe int AddDeviceItem(ATL.CDeviceItemAtlArray* array, CMyDeviceItem** element) {
             // Layout: offset 0 is the element storage, 4 the size, 8 the capacity. Growth happens
             // only when size equals capacity.
             if (*((int*)((nint)array + 4)) == *((int*)((nint)array + 8))) {
                 // An element that points into the array's own storage would be left dangling by
-                // the reallocation, so awz is called for it.
+                // the reallocation, so AtlThrow is called for it.
                 bool outside = (nuint)element < (uint)(*((int*)array)) || (nuint)element >= (uint)(*((int*)array) + *((int*)((nint)array + 8)) * 4);
                 if (!outside) {
-                    Module1.awz(-2147467259);
+                    Module1.AtlThrow(-2147467259);
                 }
                 // Capacity doubles from the current size, starting at 1, e.g. 4 becomes 8. Values
                 // above 536870911 are refused so capacity * 4 fits in 32 bits.
@@ -1572,12 +1573,12 @@ namespace b {
                 *((int*)((nint)array + 8)) = newCapacity;
                 *((int*)array) = (int)data;
             }
-            Module1.bdq(array, *((int*)((nint)array + 4)), element);
+            Module1.ConstructDeviceItemAt(array, *((int*)((nint)array + 4)), element);
             *((int*)((nint)array + 4)) = *((int*)((nint)array + 4)) + 1;
             return 1;
         }
         
-        internal static unsafe CMyDeviceItem** GetDeviceItemAt(ATL.dq* array, int nIndex) {
+        internal static unsafe CMyDeviceItem** GetDeviceItemAt(ATL.CDeviceItemAtlArray* array, int nIndex) {
             if (nIndex < 0 || nIndex >= *((int*)((nint)array + 4))) {
                 // An out-of-range index raises a non-continuable structured exception (flag 1)
                 // instead of returning a pointer.
@@ -1586,20 +1587,20 @@ namespace b {
             return (CMyDeviceItem**)(*((int*)array) + nIndex * 4);
         }
         
-        internal static unsafe ATL.dr* ConstructWideStringAtlArray(ATL.dr* array) {
+        internal static unsafe ATL.CWideStringAtlArray* ConstructWideStringAtlArray(ATL.CWideStringAtlArray* array) {
             *((int*)array) = 0;
             *((int*)((nint)array + 4)) = 0;
             *((int*)((nint)array + 8)) = 0;
             return array;
         }
         
-        internal static unsafe int AddWideString(ATL.dr* array, CWideString** element) {
+        internal static unsafe int AddWideString(ATL.CWideStringAtlArray* array, CWideString** element) {
             if (*((int*)((nint)array + 4)) == *((int*)((nint)array + 8))) {
                 // Same growth rules as AddDeviceItem: capacity doubles from 1, is capped at
                 // 536870911, and self-referencing elements are refused.
                 bool outside = (nuint)element < (uint)(*((int*)array)) || (nuint)element >= (uint)(*((int*)array) + *((int*)((nint)array + 8)) * 4);
                 if (!outside) {
-                    Module1.awz(-2147467259);
+                    Module1.AtlThrow(-2147467259);
                 }
                 int newCapacity = (*((int*)((nint)array + 8)) == 0) ? 1 : *((int*)((nint)array + 4)) * 2;
                 if (newCapacity < 0 || (uint)newCapacity > 536870911) {
@@ -1612,12 +1613,12 @@ namespace b {
                 *((int*)((nint)array + 8)) = newCapacity;
                 *((int*)array) = (int)data;
             }
-            Module1.bds(array, *((int*)((nint)array + 4)), element);
+            Module1.ConstructWideStringAt(array, *((int*)((nint)array + 4)), element);
             *((int*)((nint)array + 4)) = *((int*)((nint)array + 4)) + 1;
             return 1;
         }
         
-        internal static unsafe int FindDeviceItem(ATL.dq* array, CMyDeviceItem** element) {
+        internal static unsafe int FindDeviceItem(ATL.CDeviceItemAtlArray* array, CMyDeviceItem** element) {
             for (int index = 0; index < *((int*)((nint)array + 4)); index++) {
                 // Elements match by pointer identity. The first match wins, and -1 means not
                 // found.
@@ -1643,21 +1644,21 @@ namespace b {
             return *((int*)item1) == *((int*)item2);
         }
         
-        internal static unsafe ATL.dq.Wrapper* ConstructDeviceItemWrapper(ATL.dq.Wrapper* wrapper, CMyDeviceItem** _t) {
+        internal static unsafe ATL.CDeviceItemAtlArray.Wrapper* ConstructDeviceItemWrapper(ATL.CDeviceItemAtlArray.Wrapper* wrapper, CMyDeviceItem** _t) {
             *((int*)wrapper) = *((int*)_t);
             return wrapper;
         }
         
-        internal static unsafe ATL.dr.Wrapper* ConstructWideStringWrapper(ATL.dr.Wrapper* wrapper, CWideString** _t) {
+        internal static unsafe ATL.CWideStringAtlArray.Wrapper* ConstructWideStringWrapper(ATL.CWideStringAtlArray.Wrapper* wrapper, CWideString** _t) {
             *((int*)wrapper) = *((int*)_t);
             return wrapper;
         }
         
-        internal static unsafe void DestructDeviceItemArray(ATL.dq* array) {
+        internal static unsafe void DestructDeviceItemArray(ATL.CDeviceItemAtlArray* array) {
             Module1.RemoveAllDeviceItems(array);
         }
         
-        internal static unsafe void DestructWideStringArray(ATL.dr* array) {
+        internal static unsafe void DestructWideStringArray(ATL.CWideStringAtlArray* array) {
             Module1.RemoveAllWideStrings(array);
         }
         
@@ -1676,7 +1677,7 @@ namespace b {
         internal static unsafe void PlacementDeleteWideString(void* block, CWideString** where) {
         }
         
-        internal static unsafe void RemoveAllDeviceItems(ATL.dq* array) {
+        internal static unsafe void RemoveAllDeviceItems(ATL.CDeviceItemAtlArray* array) {
             if (*((int*)array) != 0) {
                 // Only the pointer storage is freed, with free to match _recalloc. The objects the
                 // pointers refer to are not destroyed.
@@ -1687,7 +1688,7 @@ namespace b {
             *((int*)((nint)array + 8)) = 0;
         }
         
-        internal static unsafe void RemoveAllWideStrings(ATL.dr* array) {
+        internal static unsafe void RemoveAllWideStrings(ATL.CWideStringAtlArray* array) {
             if (*((int*)array) != 0) {
                 Module1.free((void*)(*((int*)array)));
                 *((int*)array) = 0;
@@ -1802,7 +1803,7 @@ namespace b {
         }
         
         internal static unsafe void* DeleteBranch(CSASBranch* branch, uint flags) {
-            Module1.bez(branch);
+            Module1.DestructBranch(branch);
             if ((flags & 1) != 0) {
                 Module1.delete((void*)branch);
             }
@@ -1810,7 +1811,7 @@ namespace b {
         }
         
         internal static unsafe void* DeleteLeaf(CSASLeaf* leaf, uint flags) {
-            Module1.beu(leaf);
+            Module1.DestructLeaf(leaf);
             if ((flags & 1) != 0) {
                 Module1.delete((void*)leaf);
             }
@@ -1818,7 +1819,7 @@ namespace b {
         }
         
         internal static unsafe int BrowseLeafs(CSASBranch* branch, char* szFilterCriteria, ushort vtDataTypeFilter, uint dwAccessRightsFilter, uint* pdwNumOfLeafs, char*** ppszLeafs) {
-            int hr = Module1.bfi(branch, null, szFilterCriteria, vtDataTypeFilter, dwAccessRightsFilter, pdwNumOfLeafs, ppszLeafs);
+            int hr = Module1.BrowseBranchLeafs(branch, null, szFilterCriteria, vtDataTypeFilter, dwAccessRightsFilter, pdwNumOfLeafs, ppszLeafs);
             return hr;
         }
         
@@ -1853,7 +1854,7 @@ namespace b {
             return 0;
         }
         
-        internal static unsafe ATL.dv* ConstructBranchMap(ATL.dv* map, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize) {
+        internal static unsafe ATL.CBranchMap* ConstructBranchMap(ATL.CBranchMap* map, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize) {
             *((int*)map) = 0;
             *((int*)((nint)map + 4)) = 0;
             *((int*)((nint)map + 8)) = (int)nBins;
@@ -1870,22 +1871,22 @@ namespace b {
             return map;
         }
         
-        internal static unsafe uint GetBranchMapCount(ATL.dv* map) {
+        internal static unsafe uint GetBranchMapCount(ATL.CBranchMap* map) {
             return (uint)(*((int*)((nint)map + 4)));
         }
 
-        internal static unsafe CSASBranch** GetNextBranch(ATL.dv* map, __POSITION** pos) {
+        internal static unsafe CSASBranch** GetNextBranch(ATL.CBranchMap* map, __POSITION** pos) {
             // pos must be non-null. It moves to the next node, or to null after the last one.
             if (*((int*)pos) == 0) {
-                Module1.awz(-2147467259);
+                Module1.AtlThrow(-2147467259);
             }
-            ATL.dv.CNode* node = (ATL.dv.CNode*)(*((int*)pos));
-            *((int*)pos) = (int)Module1.bhc(map, node);
+            ATL.CBranchMap.CNode* node = (ATL.CBranchMap.CNode*)(*((int*)pos));
+            *((int*)pos) = (int)Module1.FindNextBranchNode(map, node);
             // The value sits at offset 4 of the node, after the key.
             return (CSASBranch**)((nint)node + 4);
         }
         
-        internal static unsafe ATL.dw* ConstructLeafMap(ATL.dw* map, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize) {
+        internal static unsafe ATL.CLeafMap* ConstructLeafMap(ATL.CLeafMap* map, uint nBins, float fOptimalLoad, float fLoThreshold, float fHiThreshold, uint nBlockSize) {
             *((int*)map) = 0;
             *((int*)((nint)map + 4)) = 0;
             *((int*)((nint)map + 8)) = (int)nBins;
@@ -1902,25 +1903,25 @@ namespace b {
             return map;
         }
         
-        internal static unsafe uint GetLeafMapCount(ATL.dw* map) {
+        internal static unsafe uint GetLeafMapCount(ATL.CLeafMap* map) {
             return (uint)(*((int*)((nint)map + 4)));
         }
         
-        internal static unsafe CSASLeaf** GetNextLeaf(ATL.dw* map, __POSITION** pos) {
+        internal static unsafe CSASLeaf** GetNextLeaf(ATL.CLeafMap* map, __POSITION** pos) {
             if (*((int*)pos) == 0) {
-                Module1.awz(-2147467259);
+                Module1.AtlThrow(-2147467259);
             }
-            ATL.dw.CNode* node = (ATL.dw.CNode*)(*((int*)pos));
-            *((int*)pos) = (int)Module1.bhp(map, node);
+            ATL.CLeafMap.CNode* node = (ATL.CLeafMap.CNode*)(*((int*)pos));
+            *((int*)pos) = (int)Module1.FindNextLeafNode(map, node);
             return (CSASLeaf**)((nint)node + 4);
         }
         
-        internal static unsafe uint GetLeafNodeHash(ATL.dw.CNode* node) {
+        internal static unsafe uint GetLeafNodeHash(ATL.CLeafMap.CNode* node) {
             return (uint)(*((int*)((nint)node + 12)));
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool IsBranchMapEmpty(ATL.dv* map) {
+        internal static unsafe bool IsBranchMapEmpty(ATL.CBranchMap* map) {
             return *((int*)((nint)map + 4)) == 0;
         }
 
@@ -1928,15 +1929,15 @@ namespace b {
         /// Disable and Enable nest through a counter and must be balanced. While the counter is
         /// non-zero, removals do not shrink the map.
         /// </summary>
-        internal static unsafe void EnableBranchMapRehash(ATL.dv* map) {
+        internal static unsafe void EnableBranchMapRehash(ATL.CBranchMap* map) {
             *((int*)((nint)map + 32)) = *((int*)((nint)map + 32)) - 1;
         }
         
-        internal static unsafe void DisableBranchMapRehash(ATL.dv* map) {
+        internal static unsafe void DisableBranchMapRehash(ATL.CBranchMap* map) {
             *((int*)((nint)map + 32)) = *((int*)((nint)map + 32)) + 1;
         }
 
-        internal static unsafe void SetBranchMapOptimalLoad(ATL.dv* map, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow) {
+        internal static unsafe void SetBranchMapOptimalLoad(ATL.CBranchMap* map, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow) {
             *((float*)((nint)map + 12)) = fOptimalLoad;
             *((float*)((nint)map + 16)) = fLoThreshold;
             *((float*)((nint)map + 20)) = fHiThreshold;
@@ -1946,13 +1947,13 @@ namespace b {
                 // Rehashes immediately only if the current count already lies outside the new
                 // thresholds.
                 if (count > (uint)(*((int*)((nint)map + 24))) || count < (uint)(*((int*)((nint)map + 28)))) {
-                    Module1.bht(map, Module1.bgw(map, count));
+                    Module1.RehashBranchMap(map, Module1.PickBranchMapSize(map, count));
                 }
             }
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool IsBranchMapLocked(ATL.dv* map) {
+        internal static unsafe bool IsBranchMapLocked(ATL.CBranchMap* map) {
             return *((int*)((nint)map + 32)) != 0;
         }
         
@@ -1960,15 +1961,15 @@ namespace b {
         /// A freed node goes onto the free list through its link at offset 8, to be reused before
         /// any new block is taken.
         /// </summary>
-        internal static unsafe void FreeBranchNode(ATL.dv* map, ATL.dv.CNode* pNode) {
+        internal static unsafe void FreeBranchNode(ATL.CBranchMap* map, ATL.CBranchMap.CNode* pNode) {
             if (pNode == null) {
-                Module1.awz(-2147467259);
+                Module1.AtlThrow(-2147467259);
             }
             *((int*)((nint)pNode + 8)) = *((int*)((nint)map + 44));
             *((int*)((nint)map + 44)) = (int)pNode;
             *((int*)((nint)map + 4)) = *((int*)((nint)map + 4)) - 1;
             if ((uint)(*((int*)((nint)map + 4))) < (uint)(*((int*)((nint)map + 28))) && !Module1.IsBranchMapLocked(map)) {
-                Module1.bht(map, Module1.bgw(map, (uint)(*((int*)((nint)map + 4)))));
+                Module1.RehashBranchMap(map, Module1.PickBranchMapSize(map, (uint)(*((int*)((nint)map + 4)))));
             }
             // When the map becomes empty, all blocks are released. FreeBranchPlexes also clears
             // the free list, because those nodes live inside the blocks.
@@ -1977,7 +1978,7 @@ namespace b {
             }
         }
         
-        internal static unsafe void FreeBranchPlexes(ATL.dv* map) {
+        internal static unsafe void FreeBranchPlexes(ATL.CBranchMap* map) {
             *((int*)((nint)map + 44)) = 0;
             if (*((int*)((nint)map + 40)) != 0) {
                 Module1.FreePlexChain((ATL.CAtlPlex*)(*((int*)((nint)map + 40))));
@@ -1985,33 +1986,33 @@ namespace b {
             }
         }
         
-        internal static unsafe ATL.dv.CNode* NewBranchNode(ATL.dv* map, char** key, uint iBin, uint nHash) {
-            // Bins are allocated on the first insert. A failed allocation calls awz instead of
+        internal static unsafe ATL.CBranchMap.CNode* NewBranchNode(ATL.CBranchMap* map, char** key, uint iBin, uint nHash) {
+            // Bins are allocated on the first insert. A failed allocation calls AtlThrow instead of
             // returning null.
             if (*((int*)map) == 0) {
-                bool initialized = Module1.bgr(map, (uint)(*((int*)((nint)map + 8))), true);
+                bool initialized = Module1.InitBranchMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true);
                 if (!initialized) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
             }
-            ATL.dv.CNode* node = Module1.bhu(map, key, iBin, nHash);
+            ATL.CBranchMap.CNode* node = Module1.AllocBranchNode(map, key, iBin, nHash);
             return node;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool IsLeafMapEmpty(ATL.dw* map) {
+        internal static unsafe bool IsLeafMapEmpty(ATL.CLeafMap* map) {
             return *((int*)((nint)map + 4)) == 0;
         }
         
-        internal static unsafe void EnableLeafMapRehash(ATL.dw* map) {
+        internal static unsafe void EnableLeafMapRehash(ATL.CLeafMap* map) {
             *((int*)((nint)map + 32)) = *((int*)((nint)map + 32)) - 1;
         }
         
-        internal static unsafe void DisableLeafMapRehash(ATL.dw* map) {
+        internal static unsafe void DisableLeafMapRehash(ATL.CLeafMap* map) {
             *((int*)((nint)map + 32)) = *((int*)((nint)map + 32)) + 1;
         }
 
-        internal static unsafe void SetLeafMapOptimalLoad(ATL.dw* map, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow) {
+        internal static unsafe void SetLeafMapOptimalLoad(ATL.CLeafMap* map, float fOptimalLoad, float fLoThreshold, float fHiThreshold, [MarshalAs(UnmanagedType.U1)] bool bRehashNow) {
             *((float*)((nint)map + 12)) = fOptimalLoad;
             *((float*)((nint)map + 16)) = fLoThreshold;
             *((float*)((nint)map + 20)) = fHiThreshold;
@@ -2019,13 +2020,13 @@ namespace b {
             if (bRehashNow) {
                 uint count = (uint)(*((int*)((nint)map + 4)));
                 if (count > (uint)(*((int*)((nint)map + 24))) || count < (uint)(*((int*)((nint)map + 28)))) {
-                    Module1.bhw(map, Module1.bhj(map, count));
+                    Module1.RehashLeafMap(map, Module1.PickLeafMapSize(map, count));
                 }
             }
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
-        internal static unsafe bool IsLeafMapLocked(ATL.dw* map) {
+        internal static unsafe bool IsLeafMapLocked(ATL.CLeafMap* map) {
             return *((int*)((nint)map + 32)) != 0;
         }
         
@@ -2033,22 +2034,22 @@ namespace b {
         /// Same rules as FreeBranchNode: reuse through the free list, shrink only when unlocked,
         /// release all blocks when empty.
         /// </summary>
-        internal static unsafe void FreeLeafNode(ATL.dw* map, ATL.dw.CNode* pNode) {
+        internal static unsafe void FreeLeafNode(ATL.CLeafMap* map, ATL.CLeafMap.CNode* pNode) {
             if (pNode == null) {
-                Module1.awz(-2147467259);
+                Module1.AtlThrow(-2147467259);
             }
             *((int*)((nint)pNode + 8)) = *((int*)((nint)map + 44));
             *((int*)((nint)map + 44)) = (int)pNode;
             *((int*)((nint)map + 4)) = *((int*)((nint)map + 4)) - 1;
             if ((uint)(*((int*)((nint)map + 4))) < (uint)(*((int*)((nint)map + 28))) && !Module1.IsLeafMapLocked(map)) {
-                Module1.bhw(map, Module1.bhj(map, (uint)(*((int*)((nint)map + 4)))));
+                Module1.RehashLeafMap(map, Module1.PickLeafMapSize(map, (uint)(*((int*)((nint)map + 4)))));
             }
             if (*((int*)((nint)map + 4)) == 0) {
                 Module1.FreeLeafPlexes(map);
             }
         }
         
-        internal static unsafe void FreeLeafPlexes(ATL.dw* map) {
+        internal static unsafe void FreeLeafPlexes(ATL.CLeafMap* map) {
             *((int*)((nint)map + 44)) = 0;
             if (*((int*)((nint)map + 40)) != 0) {
                 Module1.FreePlexChain((ATL.CAtlPlex*)(*((int*)((nint)map + 40))));
@@ -2056,23 +2057,23 @@ namespace b {
             }
         }
         
-        internal static unsafe ATL.dw.CNode* NewLeafNode(ATL.dw* map, char** key, uint iBin, uint nHash) {
+        internal static unsafe ATL.CLeafMap.CNode* NewLeafNode(ATL.CLeafMap* map, char** key, uint iBin, uint nHash) {
             // Leaf bins are likewise allocated on the first insert.
             if (*((int*)map) == 0) {
-                bool initialized = Module1.bhe(map, (uint)(*((int*)((nint)map + 8))), true);
+                bool initialized = Module1.InitLeafMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true);
                 if (!initialized) {
-                    Module1.awz(-2147024882);
+                    Module1.AtlThrow(-2147024882);
                 }
             }
-            ATL.dw.CNode* node = Module1.bhx(map, key, iBin, nHash);
+            ATL.CLeafMap.CNode* node = Module1.AllocLeafNode(map, key, iBin, nHash);
             return node;
         }
         
         internal static unsafe uint HashString(char** str) {
             char* current = (char*)(*((int*)str));
-            // A null key is refused through awz rather than hashed.
+            // A null key is refused through AtlThrow rather than hashed.
             if (current == null) {
-                Module1.awz(-2147467259);
+                Module1.AtlThrow(-2147467259);
             }
             uint hash = 0;
             while (*((ushort*)current) != 0) {
@@ -2091,7 +2092,7 @@ namespace b {
             return Module1.wcscmp((char*)(*((int*)element1)), (char*)(*((int*)element2))) == 0;
         }
         
-        internal static unsafe uint GetBranchNodeHash(ATL.dv.CNode* node) {
+        internal static unsafe uint GetBranchNodeHash(ATL.CBranchMap.CNode* node) {
             return (uint)(*((int*)((nint)node + 12)));
         }
 
@@ -2100,7 +2101,7 @@ namespace b {
         /// and low 0.75 give 38 and 12. Any shrink threshold below 17 becomes 0, so small maps
         /// never shrink.
         /// </summary>
-        internal static unsafe void UpdateBranchMapThresholds(ATL.dv* map) {
+        internal static unsafe void UpdateBranchMapThresholds(ATL.CBranchMap* map) {
             *((uint*)((nint)map + 24)) = (uint)((double)(*((float*)((nint)map + 20))) * (double)(float)(uint)(*((int*)((nint)map + 8))));
             *((uint*)((nint)map + 28)) = (uint)((double)(*((float*)((nint)map + 16))) * (double)(float)(uint)(*((int*)((nint)map + 8))));
             if ((uint)(*((int*)((nint)map + 28))) < 17) {
@@ -2108,7 +2109,7 @@ namespace b {
             }
         }
         
-        internal static unsafe void UpdateLeafMapThresholds(ATL.dw* map) {
+        internal static unsafe void UpdateLeafMapThresholds(ATL.CLeafMap* map) {
             *((uint*)((nint)map + 24)) = (uint)((double)(*((float*)((nint)map + 20))) * (double)(float)(uint)(*((int*)((nint)map + 8))));
             *((uint*)((nint)map + 28)) = (uint)((double)(*((float*)((nint)map + 16))) * (double)(float)(uint)(*((int*)((nint)map + 8))));
             if ((uint)(*((int*)((nint)map + 28))) < 17) {
@@ -2116,24 +2117,24 @@ namespace b {
             }
         }
         
-        internal static unsafe ATL.dv.CNode* ConstructBranchNode(ATL.dv.CNode* node, char** key, uint nHash) {
-            Module1.ConstructBranchPair((ATL.dv.CPair*)node, key);
+        internal static unsafe ATL.CBranchMap.CNode* ConstructBranchNode(ATL.CBranchMap.CNode* node, char** key, uint nHash) {
+            Module1.ConstructBranchPair((ATL.CBranchMap.CPair*)node, key);
             *((int*)((nint)node + 12)) = (int)nHash;
             return node;
         }
         
-        internal static unsafe ATL.dw.CNode* ConstructLeafNode(ATL.dw.CNode* node, char** key, uint nHash) {
-            Module1.ConstructLeafPair((ATL.dw.CPair*)node, key);
+        internal static unsafe ATL.CLeafMap.CNode* ConstructLeafNode(ATL.CLeafMap.CNode* node, char** key, uint nHash) {
+            Module1.ConstructLeafPair((ATL.CLeafMap.CPair*)node, key);
             *((int*)((nint)node + 12)) = (int)nHash;
             return node;
         }
         
-        internal static unsafe ATL.dv.CPair* ConstructBranchPair(ATL.dv.CPair* pair, char** key) {
+        internal static unsafe ATL.CBranchMap.CPair* ConstructBranchPair(ATL.CBranchMap.CPair* pair, char** key) {
             *((int*)pair) = *((int*)key);
             return pair;
         }
         
-        internal static unsafe ATL.dw.CPair* ConstructLeafPair(ATL.dw.CPair* pair, char** key) {
+        internal static unsafe ATL.CLeafMap.CPair* ConstructLeafPair(ATL.CLeafMap.CPair* pair, char** key) {
             *((int*)pair) = *((int*)key);
             return pair;
         }
@@ -2229,7 +2230,7 @@ namespace b {
         }
 
         internal static unsafe void* DeleteDataServer(CMyDataServer* server, uint flags) {
-            Module1.bcf(server);
+            Module1.DestructDataServer(server);
             if ((flags & 1) != 0) {
                 Module1.delete((void*)server);
             }
@@ -2252,14 +2253,14 @@ namespace b {
             return result;
         }
 
-        internal static unsafe int AppendToName(a.eg* _Dest, char* _Source) {
+        internal static unsafe int AppendToName(NameBuffer* _Dest, char* _Source) {
             // The destination holds 70 characters including the terminator. wcscat_s returns
             // non-zero instead of writing past it.
             int result = Module1.wcscat_s((char*)_Dest, 70, _Source);
             return result;
         }
         
-        internal static unsafe int AppendToPath(a.eh* _Dest, char* _Source) {
+        internal static unsafe int AppendToPath(PathBuffer* _Dest, char* _Source) {
             // The destination holds 512 characters including the terminator.
             int result = Module1.wcscat_s((char*)_Dest, 512, _Source);
             return result;
@@ -2323,7 +2324,7 @@ namespace b {
         [SecuritySafeCritical]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool NeedsNativeInitialization() {
-            return Module1.bjk() && !Module1.awh || Module1.bjl() && !Module1.awj && Module1.__native_startup_state == __enative_startup_state.__uninitialized;
+            return Module1.HasPerProcessStage() && !Module1.perProcessInitialized || Module1.HasNativeStage() && !Module1.nativeInitialized && Module1.__native_startup_state == __enative_startup_state.__uninitialized;
         }
         
         internal static void ResetInitialized() {
@@ -2356,14 +2357,14 @@ namespace b {
         
         [SecurityCritical]
         internal static unsafe void InitializeDefaultDomain(LanguageSupport* support) {
-            Module1.SetMessage((ei*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
-            Module1.bjn();
+            Module1.SetMessage((MessageHolder*)support, "The C++ module failed to load while attempting to initialize the default appdomain.\n");
+            Module1.RunProcessStages();
         }
         
         [DebuggerStepThrough]
         [SecurityCritical]
         internal static unsafe void RegisterUnloadEvents(LanguageSupport* support) {
-            Module1.SetMessage((ei*)support, "The C++ module failed to load during registration for the unload events.\n");
+            Module1.SetMessage((MessageHolder*)support, "The C++ module failed to load during registration for the unload events.\n");
             EventHandler handler = new System.EventHandler(Module1.OnDomainUnload);
             b.ModuleUninitializer._ModuleUninitializer.AddHandler(handler);
         }
@@ -2376,15 +2377,15 @@ namespace b {
         [SecurityCritical]
         internal static unsafe int DefaultDomainExitCallback(void* cookie) {
             Module1._exit_callback();
-            Module1.awh = false;
-            if (Module1.awn) {
+            Module1.perProcessInitialized = false;
+            if (Module1.startedRuntime) {
                 Module1._cexit();
                 // The startup state is reset after _cexit so a later load starts native
                 // initialization again.
                 Module1.__native_startup_state = __enative_startup_state.__uninitialized;
-                Module1.awn = false;
+                Module1.startedRuntime = false;
             }
-            Module1.awj = false;
+            Module1.nativeInitialized = false;
             return 0;
         }
         
@@ -2396,11 +2397,11 @@ namespace b {
             // and only once initialization has completed. Later notifications do nothing.
             if (Module1.initialized != 0 && Interlocked.Exchange(ref Module1.unloadStarted, 1) == 0) {
                 // The count is read before the callbacks run, so exactly one module, the last one,
-                // reaches bke.
-                bool lastModule = Interlocked.Decrement(ref Module1.awk) == 0;
+                // reaches ExitLastModule.
+                bool lastModule = Interlocked.Decrement(ref Module1.moduleCount) == 0;
                 Module1._app_exit_callback();
                 if (lastModule) {
-                    Module1.bke();
+                    Module1.ExitLastModule();
                 }
             }
         }
@@ -2411,11 +2412,11 @@ namespace b {
         internal static unsafe void Cleanup(LanguageSupport* support, Exception innerException) {
             try {
                 // This decrement pairs with the increment in InitializeLanguageSupport. Only the
-                // caller that brings awk to zero runs bke.
-                bool lastModule = Interlocked.Decrement(ref Module1.awk) == 0;
+                // caller that brings moduleCount to zero runs ExitLastModule.
+                bool lastModule = Interlocked.Decrement(ref Module1.moduleCount) == 0;
                 Module1.RunAppExitCallbacks();
                 if (lastModule) {
-                    Module1.bke();
+                    Module1.ExitLastModule();
                 }
             }
             catch (Exception nestedException) {
@@ -2430,13 +2431,13 @@ namespace b {
         
         [SecurityCritical]
         internal static unsafe LanguageSupport* ConstructLanguageSupport(LanguageSupport* support) {
-            Module1.AllocMessageHandle((ei*)support);
+            Module1.AllocMessageHandle((MessageHolder*)support);
             return support;
         }
         
         [SecurityCritical]
         internal static unsafe void DestructLanguageSupport(LanguageSupport* support) {
-            Module1.FreeMessageHandle((ei*)support);
+            Module1.FreeMessageHandle((MessageHolder*)support);
         }
         
         [DebuggerStepThrough]
@@ -2448,37 +2449,37 @@ namespace b {
             try {
                 // Each stage replaces the message before it runs, so the ModuleLoadException text
                 // names the last stage that started.
-                Module1.SetMessage((ei*)support, "The C++ module failed to load.\n");
+                Module1.SetMessage((MessageHolder*)support, "The C++ module failed to load.\n");
                 RuntimeHelpers.PrepareConstrainedRegions();
                 // The increment sits in the finally block of a constrained region. This way a
-                // thread abort cannot land between incrementing awk and setting counted.
+                // thread abort cannot land between incrementing moduleCount and setting counted.
                 try {
                 }
                 finally {
-                    Interlocked.Increment(ref Module1.awk);
+                    Interlocked.Increment(ref Module1.moduleCount);
                     counted = true;
                 }
-                Module1.bkb(support);
+                Module1.RunStartStages(support);
             }
             catch (Exception exception) {
-                // Cleanup decrements awk, so it runs only when the increment above happened.
-                // Otherwise the count would drop below the number of loaded modules.
+                // Cleanup decrements moduleCount, so it runs only when the increment above
+                // happened. Otherwise the count would drop below the number of loaded modules.
                 if (counted) {
                     Module1.Cleanup(support, exception);
                 }
-                throw new ModuleLoadException(Module1.GetMessage((ei*)support), exception);
+                throw new ModuleLoadException(Module1.GetMessage((MessageHolder*)support), exception);
             }
             catch {
                 if (counted) {
                     Module1.Cleanup(support, null);
                 }
-                throw new ModuleLoadException(Module1.GetMessage((ei*)support), (Exception)null);
+                throw new ModuleLoadException(Module1.GetMessage((MessageHolder*)support), (Exception)null);
             }
         }
         
         [DebuggerStepThrough]
         [SecuritySafeCritical]
-        internal static unsafe ei* AllocMessageHandle(ei* holder) {
+        internal static unsafe MessageHolder* AllocMessageHandle(MessageHolder* holder) {
             // A GCHandle with no target is created up front, so SetMessage can later swap strings
             // in without allocating. The handle is kept in the first 4 bytes as a 32-bit value.
             IntPtr handle = (IntPtr)GCHandle.Alloc((object)null);
@@ -2488,7 +2489,7 @@ namespace b {
         
         [DebuggerStepThrough]
         [SecurityCritical]
-        internal static unsafe void FreeMessageHandle(ei* holder) {
+        internal static unsafe void FreeMessageHandle(MessageHolder* holder) {
             IntPtr handle = new IntPtr(*((int*)holder));
             GCHandle gcHandle = (GCHandle)handle;
             // After Free the holder is zeroed so it no longer refers to a released handle.
@@ -2499,7 +2500,7 @@ namespace b {
         
         [DebuggerStepThrough]
         [SecurityCritical]
-        internal static unsafe ei* SetMessage(ei* holder, string message) {
+        internal static unsafe MessageHolder* SetMessage(MessageHolder* holder, string message) {
             IntPtr handle = new IntPtr(*((int*)holder));
             GCHandle gcHandle = (GCHandle)handle;
             // The string is replaced in place. Only the latest message survives.
@@ -2508,7 +2509,7 @@ namespace b {
         }
         
         [SecuritySafeCritical]
-        internal static unsafe string GetMessage(ei* holder) {
+        internal static unsafe string GetMessage(MessageHolder* holder) {
             IntPtr handle = new IntPtr(*((int*)holder));
             GCHandle gcHandle = (GCHandle)handle;
             return (string)gcHandle.Target;
@@ -2528,7 +2529,7 @@ namespace b {
         [DebuggerStepThrough]
         [return: MarshalAs(UnmanagedType.U1)]
         internal static bool IsLockCreated() {
-            return Module1.bkr() != null;
+            return Module1.GetLockObject() != null;
         }
         
         [SecurityCritical]
@@ -2538,7 +2539,7 @@ namespace b {
             // lockCount.
             if (!Module1.IsLockCreated()) {
                 Module1.lockHandle = null;
-                Module1.bkq(new object());
+                Module1.SetLockObject(new object());
                 Module1.lockCount = 0;
             }
             Module1.lockCount = Module1.lockCount + 1;
@@ -2552,7 +2553,7 @@ namespace b {
             // ExitLock.
             bool entered = false;
             if (Module1.IsLockCreated()) {
-                Monitor.Enter(Module1.bkr());
+                Monitor.Enter(Module1.GetLockObject());
                 entered = true;
             }
             return entered;
@@ -2564,7 +2565,7 @@ namespace b {
         internal static bool ExitLock() {
             bool exited = false;
             if (Module1.IsLockCreated()) {
-                Monitor.Exit(Module1.bkr());
+                Monitor.Exit(Module1.GetLockObject());
                 exited = true;
             }
             return exited;
@@ -2582,10 +2583,10 @@ namespace b {
         [SecurityCritical]
         internal static void ReleaseLock() {
             // Every InitializeLock must be matched by one ReleaseLock. The call that brings
-            // lockCount to zero runs bks.
+            // lockCount to zero runs FreeLockHandle.
             Module1.lockCount = Module1.lockCount - 1;
             if (Module1.lockCount == 0) {
-                Module1.bks();
+                Module1.FreeLockHandle();
             }
         }
         
@@ -2670,9 +2671,9 @@ namespace b {
                 // 128 bytes hold 32 four-byte entries, matching the size of 32 stored below. begin
                 // equal to end means the list is empty.
                 IntPtr block = Marshal.AllocHGlobal(128);
-                Module1.aws = (delegate*<void>*)Module1.EncodePointer(block.ToPointer());
-                Module1.awt = Module1.aws;
-                Module1.awr = 32;
+                Module1.__onexitbegin = (delegate*<void>*)Module1.EncodePointer(block.ToPointer());
+                Module1.__onexitend = Module1.__onexitbegin;
+                Module1.__exit_list_size = 32;
                 result = 1;
             }
             return result;

@@ -117,22 +117,22 @@ namespace b {
     /// The handler's list of item properties: storage at 0, size at 4, capacity at 8.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=12)]
-    internal struct dh {
+    internal struct CItemPropertyArray {
     }
 
     [StructLayout(LayoutKind.Sequential, Size=12)]
-    internal struct dn {
+    internal struct CWideStringArray {
     }
 
     [StructLayout(LayoutKind.Sequential, Size=12)]
-    internal struct dp {
+    internal struct CDeviceItemArray {
     }
 
     /// <summary>
     /// Holds the GCHandle of the load message as a 32-bit value.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=4)]
-    internal struct ei {
+    internal struct MessageHolder {
     }
 
     /// <summary>
@@ -212,23 +212,19 @@ namespace b {
 
     internal enum tagOCS_REFRESH_REASON {
     }
-}
-
-namespace b.a {
-    using System.Runtime.InteropServices;
 
     /// <summary>
     /// A name of 70 wide characters, terminator included.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=140)]
-    internal struct eg {
+    internal struct NameBuffer {
     }
 
     /// <summary>
     /// A path of 512 wide characters, terminator included.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=1024)]
-    internal struct eh {
+    internal struct PathBuffer {
     }
 }
 
@@ -267,17 +263,17 @@ namespace b.ATL {
     /// An array of device item pointers: storage at 0, size at 4, capacity at 8.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=12)]
-    internal struct dq {
+    internal struct CDeviceItemAtlArray {
         [StructLayout(LayoutKind.Sequential, Size=4)]
         internal struct Wrapper {
         }
     }
 
     /// <summary>
-    /// An array of wide string pointers, laid out as dq.
+    /// An array of wide string pointers, laid out as CDeviceItemAtlArray.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=12)]
-    internal struct dr {
+    internal struct CWideStringAtlArray {
         [StructLayout(LayoutKind.Sequential, Size=4)]
         internal struct Wrapper {
         }
@@ -289,7 +285,7 @@ namespace b.ATL {
     /// 32, the block size at 36, the block chain at 40 and the free list at 44.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=48)]
-    internal struct dv {
+    internal struct CBranchMap {
         /// <summary>
         /// The key at 0, the value at 4, the next node at 8, the hash at 12.
         /// </summary>
@@ -303,10 +299,10 @@ namespace b.ATL {
     }
 
     /// <summary>
-    /// A map from names to leafs, laid out as dv.
+    /// A map from names to leafs, laid out as CBranchMap.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size=48)]
-    internal struct dw {
+    internal struct CLeafMap {
         [StructLayout(LayoutKind.Sequential, Size=16)]
         internal struct CNode {
         }
