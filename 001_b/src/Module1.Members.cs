@@ -90,7 +90,7 @@ namespace b {
             if (Module1.InterlockedDecrement((int*)buffer) == 0) {
                 Module1.OpcFree((void*)(*((int*)((nint)buffer + 4))));
                 Module1.OpcFree((void*)(*((int*)((nint)buffer + 8))));
-                Module1.OpcFree((void*)buffer);
+                Module1.OpcFree(buffer);
             }
             *((int*)str) = 0;
         }
@@ -305,7 +305,7 @@ namespace b {
             for (int index = 0; index < Module1.GetDeviceItemCount((ATL.CDeviceItemAtlArray*)array); index++) {
                 CMyDeviceItem* item = (CMyDeviceItem*)(*((int*)Module1.GetDeviceItemAt((ATL.CDeviceItemAtlArray*)array, index)));
                 Module1.DeviceItemDestruct((CDeviceItem*)item);
-                Module1.delete((void*)item);
+                Module1.delete(item);
             }
             Module1.RemoveAllDeviceItems((ATL.CDeviceItemAtlArray*)array);
         }
@@ -321,7 +321,7 @@ namespace b {
             Module1.memmove(slot, slot + 1, (uint)((size - nIndex - 1) * 4));
             *((int*)((nint)array + 4)) = size - 1;
             Module1.DeviceItemDestruct((CDeviceItem*)item);
-            Module1.delete((void*)item);
+            Module1.delete(item);
             return 0;
         }
 
@@ -830,7 +830,7 @@ namespace b {
         internal static unsafe void DestructDataServer(CMyDataServer* server) {
             Module1.StopWorkerThread(server);
             Module1.RemoveAllItems(server);
-            Module1.DestructBranch((CSASBranch*)((nint)server + 228));
+            Module1.DestructBranch(Module1.GetRootBranch(server));
             Module1.RWLockDestruct((CRWLock*)((nint)server + 176));
             Module1.DestructDeviceItemArray((ATL.CDeviceItemAtlArray*)((nint)server + 164));
             Module1.ServerHandlerDestruct((CServerClassHandler*)server);
@@ -1025,7 +1025,7 @@ namespace b {
                     func();
                 }
             }
-            Marshal.FreeHGlobal(new IntPtr((void*)begin));
+            Marshal.FreeHGlobal(new IntPtr(begin));
         }
 
         #endregion

@@ -662,9 +662,8 @@ namespace b {
         }
         
         internal static unsafe int TermCriticalSection(ATL.CComCriticalSection* section) {
-            Module1.DeleteCriticalSection(((_RTL_CRITICAL_SECTION*)section));
-            int result = 0;
-            return result;
+            Module1.DeleteCriticalSection((_RTL_CRITICAL_SECTION*)section);
+            return 0;
         }
         
         internal static unsafe ATL.CAtlReleaseManagedClassFactories* InitReleaseManagedClassFactories(ATL.CAtlReleaseManagedClassFactories* factories) {
@@ -747,8 +746,7 @@ namespace b {
         internal static unsafe char CharAt(COpcString* str, uint uIndex) {
             // uIndex counts UTF-16 units. It must be below the string length, and the string must
             // not be empty.
-            char character = (char)(*((ushort*)((nint)Module1.GetWideString(str) + (int)(uIndex * 2u))));
-            return character;
+            return (char)(*((ushort*)((nint)Module1.GetWideString(str) + (int)(uIndex * 2u))));
         }
         
         internal static unsafe COpcString* AppendString(COpcString* str, COpcString* cStr) {
@@ -1112,7 +1110,7 @@ namespace b {
             if (Module1.IsIgnoreCase(cToken)) {
                 ushort upper1 = (Module1.iswlower(zValue1) != 0) ? Module1.towupper(zValue1) : zValue1;
                 ushort upper2 = (Module1.iswlower(zValue2) != 0) ? Module1.towupper(zValue2) : zValue2;
-                return (char)upper1 == (char)upper2;
+                return upper1 == upper2;
             }
             return zValue1 == zValue2;
         }
@@ -1253,8 +1251,7 @@ namespace b {
         /// OpcFree, not free or DeleteBuffer.
         /// </summary>
         internal static unsafe void* OpcAlloc(uint tSize) {
-            void* block = Module1.CoTaskMemAlloc(tSize);
-            return block;
+            return Module1.CoTaskMemAlloc(tSize);
         }
         
         internal static unsafe void OpcFree(void* pBlock) {
@@ -1287,13 +1284,11 @@ namespace b {
         
         internal static unsafe int CreateDeviceItem(CMyDeviceItem* item, uint dwAppItemHandle, char* szItemID, uint dwAccessRights, tagVARIANT* pvValue, int fActive, uint dwBlobSize, byte* pBlob, char* szAccessPath, tagOPCEUTYPE eEUType, tagVARIANT* pvEUInfo) {
             *((int*)((nint)item + 152)) = (int)dwAppItemHandle;
-            int hr = Module1.DeviceItemCreate((CDeviceItem*)item, szItemID, dwAccessRights, pvValue, fActive, dwBlobSize, pBlob, szAccessPath, eEUType, pvEUInfo);
-            return hr;
+            return Module1.DeviceItemCreate((CDeviceItem*)item, szItemID, dwAccessRights, pvValue, fActive, dwBlobSize, pBlob, szAccessPath, eEUType, pvEUInfo);
         }
         
         internal static uint GetServerVersion() {
-            uint version = 3;
-            return version;
+            return 3;
         }
         
         internal static unsafe sbyte* AtlW2AHelper(sbyte* lpa, char* lpw, int nChars, uint acp) {
@@ -1311,13 +1306,11 @@ namespace b {
         internal static unsafe int LoadFromFile(COCSServerBase* server, char* FileName) {
             // Always returns a failure HRESULT, so file persistence is not available through this
             // call.
-            int hr = -2147467263;
-            return hr;
+            return -2147467263;
         }
         
         internal static unsafe int SaveToFile(COCSServerBase* server, char* FileName) {
-            int hr = -2147467263;
-            return hr;
+            return -2147467263;
         }
         
         /// <summary>
@@ -1343,8 +1336,7 @@ namespace b {
         }
         
         internal static unsafe int AddItemProperty(CServerClassHandler* handler, CItemProperty* pProp) {
-            int hr = Module1.InsertProperty((CItemPropertyArray*)((nint)handler + 148), Module1.GetPropertyCount((CItemPropertyArray*)((nint)handler + 148)), pProp);
-            return hr;
+            return Module1.InsertProperty((CItemPropertyArray*)((nint)handler + 148), Module1.GetPropertyCount((CItemPropertyArray*)((nint)handler + 148)), pProp);
         }
         
         internal static unsafe char* GetWideStringBuffer(CWideString* str) {
@@ -1402,13 +1394,11 @@ namespace b {
         }
         
         internal static unsafe int OnClientDisconnect(CMyDataServer* server, void** ppCustomData) {
-            int hr = GenericServerAPI.OnClientDisconnect();
-            return hr;
+            return GenericServerAPI.OnClientDisconnect();
         }
         
         internal static unsafe int OnValidateItems(CMyDataServer* server, uint dwNumItems, tagOPCITEMDEF* pItemDefs) {
-            int hr = 0;
-            return hr;
+            return 0;
         }
         
         internal static unsafe int OnRefreshInputCache(CMyDataServer* server, tagOCS_REFRESH_REASON dwReason, uint dwNumItems, CDeviceItem** pDevItemPtr, int* pErrors) {
@@ -1416,8 +1406,7 @@ namespace b {
             // handles. A plugin failure is reported as 1 with no per-item errors.
             if (dwNumItems == 0) {
                 if (Module1.gUseOnRefreshItems) {
-                    int refreshResult = GenericServerAPI.OnRefreshItems(0, null);
-                    if (refreshResult < 0) {
+                    if (GenericServerAPI.OnRefreshItems(0, null) < 0) {
                         return 1;
                     }
                 }
@@ -1482,11 +1471,10 @@ namespace b {
             // The tree and the item array are cleared under one write lock, so readers in
             // GetFullItemID never see a tree that refers to removed items.
             Module1.RWLockBeginWriting((CRWLock*)((nint)server + 176));
-            Module1.DeleteChildren((CSASBranch*)((nint)server + 228), 0);
+            Module1.DeleteChildren(Module1.GetRootBranch(server), 0);
             Module1.DeleteAllDeviceItems((CDeviceItemArray*)((nint)server + 164));
             Module1.RWLockEndWriting((CRWLock*)((nint)server + 176));
-            int hr = 0;
-            return hr;
+            return 0;
         }
         
         internal static unsafe CIODataDLL* ConstructIODataDLL(CIODataDLL* data) {
@@ -1634,9 +1622,9 @@ namespace b {
             // Bit 0 of flags decides whether the memory is freed after destruction. Without it,
             // only the destructor runs.
             if ((flags & 1) != 0) {
-                Module1.delete((void*)str);
+                Module1.delete(str);
             }
-            return (void*)str;
+            return str;
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -1664,14 +1652,14 @@ namespace b {
         
         internal static unsafe void* PlacementNewDeviceItem(uint size, CMyDeviceItem** where) {
             // No allocation happens. The caller's slot is returned for in-place construction.
-            return (void*)where;
+            return where;
         }
         
         internal static unsafe void PlacementDeleteDeviceItem(void* block, CMyDeviceItem** where) {
         }
         
         internal static unsafe void* PlacementNewWideString(uint size, CWideString** where) {
-            return (void*)where;
+            return where;
         }
         
         internal static unsafe void PlacementDeleteWideString(void* block, CWideString** where) {
@@ -1698,8 +1686,7 @@ namespace b {
         }
         
         internal static unsafe char* wcsrchr(char* _Str, [MarshalAs(UnmanagedType.U2)] char _Ch) {
-            char* found = Module1.FindLastChar(_Str, _Ch);
-            return found;
+            return Module1.FindLastChar(_Str, _Ch);
         }
         
         internal static int HRESULT_FROM_WIN32(uint x) {
@@ -1730,7 +1717,7 @@ namespace b {
         internal static unsafe ATL.CComCriticalSection* ConstructCriticalSection(ATL.CComCriticalSection* section) {
             // Construction only zeroes the 24-byte section. InitCriticalSection must run before
             // LockCriticalSection.
-            Module1.memset((void*)section, 0, 24);
+            Module1.memset(section, 0, 24);
             return section;
         }
         
@@ -1778,7 +1765,7 @@ namespace b {
             while (current != null) {
                 // The link to the next block is read before the current block is freed.
                 ATL.CAtlPlex* next = (ATL.CAtlPlex*)(*((int*)current));
-                Module1.free((void*)current);
+                Module1.free(current);
                 current = next;
             }
         }
@@ -1805,22 +1792,21 @@ namespace b {
         internal static unsafe void* DeleteBranch(CSASBranch* branch, uint flags) {
             Module1.DestructBranch(branch);
             if ((flags & 1) != 0) {
-                Module1.delete((void*)branch);
+                Module1.delete(branch);
             }
-            return (void*)branch;
+            return branch;
         }
         
         internal static unsafe void* DeleteLeaf(CSASLeaf* leaf, uint flags) {
             Module1.DestructLeaf(leaf);
             if ((flags & 1) != 0) {
-                Module1.delete((void*)leaf);
+                Module1.delete(leaf);
             }
-            return (void*)leaf;
+            return leaf;
         }
         
         internal static unsafe int BrowseLeafs(CSASBranch* branch, char* szFilterCriteria, ushort vtDataTypeFilter, uint dwAccessRightsFilter, uint* pdwNumOfLeafs, char*** ppszLeafs) {
-            int hr = Module1.BrowseBranchLeafs(branch, null, szFilterCriteria, vtDataTypeFilter, dwAccessRightsFilter, pdwNumOfLeafs, ppszLeafs);
-            return hr;
+            return Module1.BrowseBranchLeafs(branch, null, szFilterCriteria, vtDataTypeFilter, dwAccessRightsFilter, pdwNumOfLeafs, ppszLeafs);
         }
         
         internal static unsafe int MatchFilter(CSASBranch* branch, char* szName, char* szFilterCriteria, int fFilterBranch) {
@@ -1990,13 +1976,11 @@ namespace b {
             // Bins are allocated on the first insert. A failed allocation calls AtlThrow instead of
             // returning null.
             if (*((int*)map) == 0) {
-                bool initialized = Module1.InitBranchMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true);
-                if (!initialized) {
+                if (!Module1.InitBranchMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true)) {
                     Module1.AtlThrow(-2147024882);
                 }
             }
-            ATL.CBranchMap.CNode* node = Module1.AllocBranchNode(map, key, iBin, nHash);
-            return node;
+            return Module1.AllocBranchNode(map, key, iBin, nHash);
         }
         
         [return: MarshalAs(UnmanagedType.U1)]
@@ -2060,13 +2044,11 @@ namespace b {
         internal static unsafe ATL.CLeafMap.CNode* NewLeafNode(ATL.CLeafMap* map, char** key, uint iBin, uint nHash) {
             // Leaf bins are likewise allocated on the first insert.
             if (*((int*)map) == 0) {
-                bool initialized = Module1.InitLeafMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true);
-                if (!initialized) {
+                if (!Module1.InitLeafMapHashTable(map, (uint)(*((int*)((nint)map + 8))), true)) {
                     Module1.AtlThrow(-2147024882);
                 }
             }
-            ATL.CLeafMap.CNode* node = Module1.AllocLeafNode(map, key, iBin, nHash);
-            return node;
+            return Module1.AllocLeafNode(map, key, iBin, nHash);
         }
         
         internal static unsafe uint HashString(char** str) {
@@ -2176,13 +2158,11 @@ namespace b {
         }
         
         internal static unsafe uint FormatMessage(uint dwFlags, void* lpSource, uint dwMessageId, uint dwLanguageId, char* lpBuffer, uint nSize, sbyte** Arguments) {
-            uint length = Module1.FormatMessageW(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
-            return length;
+            return Module1.FormatMessageW(dwFlags, lpSource, dwMessageId, dwLanguageId, lpBuffer, nSize, Arguments);
         }
         
         internal static unsafe int MessageBox(HWND__* hWnd, char* lpText, char* lpCaption, uint uType) {
-            int result = Module1.MessageBoxW(hWnd, lpText, lpCaption, uType);
-            return result;
+            return Module1.MessageBoxW(hWnd, lpText, lpCaption, uType);
         }
         
         internal static unsafe char* W2T(char* lp) {
@@ -2232,38 +2212,33 @@ namespace b {
         internal static unsafe void* DeleteDataServer(CMyDataServer* server, uint flags) {
             Module1.DestructDataServer(server);
             if ((flags & 1) != 0) {
-                Module1.delete((void*)server);
+                Module1.delete(server);
             }
-            return (void*)server;
+            return server;
         }
         
         internal static unsafe CServerClassHandler* OnGetServerHandler(char* szServerClassID) {
             // Every class ID gets the same single server object.
-            CServerClassHandler* handler = ((CServerClassHandler*)(Module1.gpDataServer));
-            return handler;
+            return (CServerClassHandler*)Module1.gpDataServer;
         }
         
         internal static unsafe int Log(int level, sbyte* message) {
-            int result = GenericServerAPI.OnLog(level, message);
-            return result;
+            return GenericServerAPI.OnLog(level, message);
         }
         
         internal static int LogEnable([MarshalAs(UnmanagedType.U1)] bool enable) {
-            int result = GenericServerAPI.OnLogEnable(enable);
-            return result;
+            return GenericServerAPI.OnLogEnable(enable);
         }
 
         internal static unsafe int AppendToName(NameBuffer* _Dest, char* _Source) {
             // The destination holds 70 characters including the terminator. wcscat_s returns
             // non-zero instead of writing past it.
-            int result = Module1.wcscat_s((char*)_Dest, 70, _Source);
-            return result;
+            return Module1.wcscat_s((char*)_Dest, 70, _Source);
         }
         
         internal static unsafe int AppendToPath(PathBuffer* _Dest, char* _Source) {
             // The destination holds 512 characters including the terminator.
-            int result = Module1.wcscat_s((char*)_Dest, 512, _Source);
-            return result;
+            return Module1.wcscat_s((char*)_Dest, 512, _Source);
         }
 
         internal static unsafe int StopWorkerThread(CMyDataServer* server) {
@@ -2311,8 +2286,7 @@ namespace b {
         [SecuritySafeCritical]
         internal static unsafe Guid ToGuid(_GUID* guid) {
             // GUID fields are read as 4, 2, 2 and 8 bytes, matching the Guid constructor.
-            Guid result = new System.Guid((uint)(*((int*)guid)), *((ushort*)((nint)guid + 4)), *((ushort*)((nint)guid + 6)), *((byte*)((nint)guid + 8)), *((byte*)((nint)guid + 9)), *((byte*)((nint)guid + 10)), *((byte*)((nint)guid + 11)), *((byte*)((nint)guid + 12)), *((byte*)((nint)guid + 13)), *((byte*)((nint)guid + 14)), *((byte*)((nint)guid + 15)));
-            return result;
+            return new Guid((uint)(*((int*)guid)), *((ushort*)((nint)guid + 4)), *((ushort*)((nint)guid + 6)), *((byte*)((nint)guid + 8)), *((byte*)((nint)guid + 9)), *((byte*)((nint)guid + 10)), *((byte*)((nint)guid + 11)), *((byte*)((nint)guid + 12)), *((byte*)((nint)guid + 13)), *((byte*)((nint)guid + 14)), *((byte*)((nint)guid + 15)));
         }
         
         [SecuritySafeCritical]
@@ -2473,7 +2447,7 @@ namespace b {
                 if (counted) {
                     Module1.Cleanup(support, null);
                 }
-                throw new ModuleLoadException(Module1.GetMessage((MessageHolder*)support), (Exception)null);
+                throw new ModuleLoadException(Module1.GetMessage((MessageHolder*)support), null);
             }
         }
         
@@ -2482,7 +2456,7 @@ namespace b {
         internal static unsafe MessageHolder* AllocMessageHandle(MessageHolder* holder) {
             // A GCHandle with no target is created up front, so SetMessage can later swap strings
             // in without allocating. The handle is kept in the first 4 bytes as a 32-bit value.
-            IntPtr handle = (IntPtr)GCHandle.Alloc((object)null);
+            IntPtr handle = (IntPtr)GCHandle.Alloc(null);
             *((int*)holder) = handle.ToInt32();
             return holder;
         }
@@ -2504,7 +2478,7 @@ namespace b {
             IntPtr handle = new IntPtr(*((int*)holder));
             GCHandle gcHandle = (GCHandle)handle;
             // The string is replaced in place. Only the latest message survives.
-            gcHandle.Target = (object)message;
+            gcHandle.Target = message;
             return holder;
         }
         
@@ -2520,7 +2494,7 @@ namespace b {
         internal static unsafe ValueType GetLockHandle() {
             if (Module1.lockHandle != null) {
                 IntPtr handle = new IntPtr(Module1.lockHandle);
-                return (ValueType)GCHandle.FromIntPtr(handle);
+                return GCHandle.FromIntPtr(handle);
             }
             return null;
         }
@@ -2618,7 +2592,7 @@ namespace b {
                                 // become 1536 entries (6144 bytes).
                                 uint sizeBytes = (uint)(*((int*)__pexit_list_size) * 4);
                                 uint growBytes = (sizeBytes < 2048) ? sizeBytes : 2048;
-                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr((int)(sizeBytes + growBytes)));
+                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr((int)(sizeBytes + growBytes)));
                                 end = (delegate*<void>*)((nint)block.ToPointer() + usedBytes);
                                 begin = (delegate*<void>*)block.ToPointer();
                                 uint size = (uint)(*((int*)__pexit_list_size));
@@ -2629,7 +2603,7 @@ namespace b {
                                 // If the larger block cannot be had, a smaller reallocation of
                                 // four more entries is tried so the registration can still go
                                 // through.
-                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr((void*)begin), new IntPtr(*((int*)__pexit_list_size) * 4 + 16));
+                                IntPtr block = Marshal.ReAllocHGlobal(new IntPtr(begin), new IntPtr(*((int*)__pexit_list_size) * 4 + 16));
                                 // end is rebased onto the new block by keeping its byte distance
                                 // from the old begin.
                                 end = (delegate*<void>*)((nint)block.ToPointer() - (nint)begin + (nint)end);
@@ -2642,8 +2616,8 @@ namespace b {
                         // The list therefore runs from begin up to but not including end.
                         end = (delegate*<void>*)((nint)end + 4);
                         registered = func;
-                        *((int*)__ponexitbegin_e) = (int)Module1.EncodePointer((void*)begin);
-                        *((int*)__ponexitend_e) = (int)Module1.EncodePointer((void*)end);
+                        *((int*)__ponexitbegin_e) = (int)Module1.EncodePointer(begin);
+                        *((int*)__ponexitend_e) = (int)Module1.EncodePointer(end);
                     }
                     catch (OutOfMemoryException) {
                     }
