@@ -69,7 +69,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// The handlers the OPC core calls (J11 to J15), through the module as the core joins it.
+    /// The handlers the OPC core calls, through the module as the core joins it.
     /// </summary>
     [Collection("ModuleB")]
     public unsafe class ModuleBServerTests
@@ -278,7 +278,7 @@ namespace Tests
     }
 
     /// <summary>
-    /// The module's helpers (J16, J17): strings, the tokenizer, HRESULTs, checked arithmetic, the
+    /// The module's helpers: strings, the tokenizer, HRESULTs, checked arithmetic, the
     /// registry and logging.
     /// </summary>
     [Collection("ModuleB")]
