@@ -711,29 +711,12 @@ namespace b {
 
         #region Leaf map
 
-        // The leaf map works as the branch map does.
+        // The leaf map is laid out as the branch map, with nodes of the same layout, so it runs the
+        // branch map's code.
 
         [return: MarshalAs(UnmanagedType.U1)]
         internal static unsafe bool InitLeafMapHashTable(ATL.CLeafMap* map, uint nBins, [MarshalAs(UnmanagedType.U1)] bool bAllocNow) {
-            if (*((int*)map) != 0) {
-                Module1.DeleteBuffer((void*)(*((int*)map)));
-                *((int*)map) = 0;
-            }
-            if (bAllocNow) {
-                uint size;
-                if (Module1.MultiplyChecked(&size, nBins, 4) < 0) {
-                    return false;
-                }
-                void* bins = Module1.NewBuffer(size);
-                if (bins == null) {
-                    return false;
-                }
-                Module1.memset(bins, 0, size);
-                *((int*)map) = (int)bins;
-            }
-            *((int*)((nint)map + 8)) = (int)nBins;
-            Module1.UpdateLeafMapThresholds(map);
-            return true;
+            return Module1.InitBranchMapHashTable((ATL.CBranchMap*)map, nBins, bAllocNow);
         }
 
         internal static unsafe uint PickLeafMapSize(ATL.CLeafMap* map, uint nElements) {
@@ -741,84 +724,15 @@ namespace b {
         }
 
         internal static unsafe ATL.CLeafMap.CNode* FindNextLeafNode(ATL.CLeafMap* map, ATL.CLeafMap.CNode* pNode) {
-            if (*((int*)((nint)pNode + 8)) != 0) {
-                return (ATL.CLeafMap.CNode*)(*((int*)((nint)pNode + 8)));
-            }
-            uint nBins = (uint)(*((int*)((nint)map + 8)));
-            for (uint bin = Module1.GetLeafNodeHash(pNode) % nBins + 1; bin < nBins; bin++) {
-                int node = *((int*)(*((int*)map) + (int)(bin * 4)));
-                if (node != 0) {
-                    return (ATL.CLeafMap.CNode*)node;
-                }
-            }
-            return null;
+            return (ATL.CLeafMap.CNode*)Module1.FindNextBranchNode((ATL.CBranchMap*)map, (ATL.CBranchMap.CNode*)pNode);
         }
 
         internal static unsafe void RehashLeafMap(ATL.CLeafMap* map, uint nBins) {
-            if (*((int*)map) == 0) {
-                *((int*)((nint)map + 8)) = (int)nBins;
-                Module1.UpdateLeafMapThresholds(map);
-                return;
-            }
-            uint size;
-            if (Module1.MultiplyChecked(&size, nBins, 4) < 0) {
-                return;
-            }
-            int* bins = (int*)Module1.NewBuffer(size);
-            if (bins == null) {
-                return;
-            }
-            Module1.memset(bins, 0, size);
-            int* oldBins = (int*)(*((int*)map));
-            uint oldCount = (uint)(*((int*)((nint)map + 8)));
-            for (uint bin = 0; bin < oldCount; bin++) {
-                int node = oldBins[bin];
-                while (node != 0) {
-                    int next = *((int*)(node + 8));
-                    uint target = Module1.GetLeafNodeHash((ATL.CLeafMap.CNode*)node) % nBins;
-                    *((int*)(node + 8)) = bins[target];
-                    bins[target] = node;
-                    node = next;
-                }
-            }
-            Module1.DeleteBuffer(oldBins);
-            *((int*)map) = (int)bins;
-            *((int*)((nint)map + 8)) = (int)nBins;
-            Module1.UpdateLeafMapThresholds(map);
+            Module1.RehashBranchMap((ATL.CBranchMap*)map, nBins);
         }
 
         internal static unsafe ATL.CLeafMap.CNode* AllocLeafNode(ATL.CLeafMap* map, char** key, uint iBin, uint nHash) {
-            if (*((int*)((nint)map + 44)) == 0) {
-                uint blockSize = (uint)(*((int*)((nint)map + 36)));
-                uint size;
-                if (Module1.MultiplyChecked(&size, blockSize, 16) < 0 || Module1.AddChecked(&size, size, 4) < 0) {
-                    Module1.AtlThrow(-2147024882);
-                }
-                ATL.CAtlPlex* plex = (ATL.CAtlPlex*)Module1.malloc(size);
-                if (plex == null) {
-                    Module1.AtlThrow(-2147024882);
-                }
-                *((int*)plex) = *((int*)((nint)map + 40));
-                *((int*)((nint)map + 40)) = (int)plex;
-                nint free = (nint)Module1.GetPlexData(plex) + (nint)((blockSize - 1) * 16);
-                for (uint index = 0; index < blockSize; index++) {
-                    *((int*)(free + 8)) = *((int*)((nint)map + 44));
-                    *((int*)((nint)map + 44)) = (int)free;
-                    free = free - 16;
-                }
-            }
-            ATL.CLeafMap.CNode* node = (ATL.CLeafMap.CNode*)(*((int*)((nint)map + 44)));
-            *((int*)((nint)map + 44)) = *((int*)((nint)node + 8));
-            Module1.ConstructLeafNode(node, key, nHash);
-            *((int*)((nint)node + 4)) = 0;
-            int* bin = (int*)(*((int*)map) + (int)(iBin * 4));
-            *((int*)((nint)node + 8)) = *bin;
-            *bin = (int)node;
-            *((int*)((nint)map + 4)) = *((int*)((nint)map + 4)) + 1;
-            if ((uint)(*((int*)((nint)map + 4))) > (uint)(*((int*)((nint)map + 24))) && !Module1.IsLeafMapLocked(map)) {
-                Module1.RehashLeafMap(map, Module1.PickLeafMapSize(map, (uint)(*((int*)((nint)map + 4)))));
-            }
-            return node;
+            return (ATL.CLeafMap.CNode*)Module1.AllocBranchNode((ATL.CBranchMap*)map, key, iBin, nHash);
         }
 
         #endregion
